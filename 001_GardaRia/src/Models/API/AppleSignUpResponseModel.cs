@@ -1,0 +1,11 @@
+namespace GardaRia.Models.API
+{
+	using Newtonsoft.Json;
+
+	/// <summary>
+	/// Same shape as LoginResponseModel: token, url and error lists.
+	/// </summary>
+	public class AppleSignUpResponseModel : LoginResponseModel
+	{
+	}
+}

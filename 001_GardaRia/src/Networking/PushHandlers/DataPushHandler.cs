@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace GardaRia.Networking.PushHandlers
+{
+    /// <summary>
+    /// Receives the parsed command parameters.
+    /// </summary>
+    public delegate Task<PushHandlerCommandResult> DataPushHandler(Dictionary<string, string> commandParameters);
+}

@@ -1,0 +1,10 @@
+namespace GardaRia.Screens.Manual.Cells
+{
+    public interface IManualPostCellViewModel
+    {
+        /// <summary>
+        /// Chooses the cell template.
+        /// </summary>
+        ManualPostCellType CellType { get; }
+    }
+}

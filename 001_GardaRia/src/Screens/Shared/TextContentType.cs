@@ -1,0 +1,14 @@
+namespace GardaRia.Screens.Shared
+{
+    public enum TextContentType
+    {
+        /// <summary>
+        /// Hints for keyboard and autofill.
+        /// </summary>
+        None,
+        Username,
+        Password,
+        NewPassword,
+        Email
+    }
+}

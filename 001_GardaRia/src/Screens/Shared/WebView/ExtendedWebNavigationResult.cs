@@ -1,0 +1,14 @@
+namespace GardaRia.Screens.Shared.WebView
+{
+    public enum ExtendedWebNavigationResult
+    {
+        /// <summary>
+        /// Explicit values; Success is 0.
+        /// </summary>
+        Success = 0,
+        UknownFailure = 1,
+        Timeout = 2,
+        Cancelled = 3,
+        HttpTooManyRedirects = 4
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GardaRia.Screens.Start
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CreateAccountScreen : ContentPage
+    {
+        /// <summary>
+        /// These handlers chain the Next key through the form in on-screen order.
+        /// </summary>
+        void Handle_FirstNameCompleted(object sender, EventArgs e)
+        {
+            entryLastName.Focus();
+        }
+
+        void Handle_LastNameCompleted(object sender, EventArgs e)
+        {
+            pickerTimezone.Focus();
+        }
+
+        void Handle_EmailCompleted(object sender, EventArgs e)
+        {
+            entryPassword.Focus();
+        }
+
+        void Handle_PasswordCompleted(object sender, EventArgs e)
+        {
+            entryConfirmPassword.Focus();
+        }
+
+        /// <summary>
+        /// The confirm entry's Completed is not wired to this handler in the XAML, so Go does not
+        /// move focus.
+        /// </summary>
+        void Handle_ConfirmPasswordCompleted(object sender, EventArgs e)
+        {
+            signUpButton.Focus();
+        }
+
+        void Handle_Unfocused(object sender, FocusEventArgs e)
+        {
+            (BindingContext as CreateAccountScreenViewModel).HideKeyboard();
+        }
+
+        /// <summary>
+        /// The picker raises no Completed event, so losing focus is what advances to the email
+        /// entry; the keyboard is hidden first.
+        /// </summary>
+        void Handle_TimezoneUnfocused(object sender, FocusEventArgs e)
+        {
+            (BindingContext as CreateAccountScreenViewModel).HideKeyboard();
+            entryEmail.Focus();
+        }
+    }
+}

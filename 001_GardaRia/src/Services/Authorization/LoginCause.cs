@@ -1,0 +1,11 @@
+namespace GardaRia.Services.Authorization
+{
+    /// <summary>
+    /// Tells a fresh login apart from a token refresh.
+    /// </summary>
+    public enum LoginCause
+    {
+        UserLoggedIn,
+        AuthTokenUpdated
+    }
+}

@@ -1,0 +1,25 @@
+using GardaRia.Models.API;
+using GardaRia.Screens.Manual;
+using Xamarin.Forms.Internals;
+
+namespace GardaRia.Droid.Models
+{
+    [Preserve(AllMembers = true)]
+    public static class ManualNetworkAccountViewModelExtensions
+    {
+        /// <summary>
+        /// Only Odnoklassniki groups have their own icon; every other network type gets the info
+        /// drawable.
+        /// </summary>
+        public static int GetNetworkTypeResId(this ManualNetworkAccountViewModel vm)
+        {
+            switch (vm.Type)
+            {
+                case NetworkType.OdnoklassnikiGroup:
+                    return Resource.Drawable.odnoklassniki;
+                default:
+                    return Resource.Drawable.info;
+            }
+        }
+    }
+}

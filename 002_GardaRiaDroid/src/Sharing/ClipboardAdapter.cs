@@ -1,0 +1,26 @@
+using Android.Content;
+using GardaRia.Adapters.Sharing;
+using Xamarin.Essentials;
+
+namespace GardaRia.Droid.Sharing
+{
+    public class ClipboardAdapter : IClipboardAdapter
+    {
+        /// <summary>
+        /// Falls back to the application context when no activity is current.
+        /// </summary>
+        private Context Context => Activity ?? Android.App.Application.Context;
+        private Android.App.Activity Activity => Platform.CurrentActivity;
+
+        public void CopyToClipboard(string text)
+        {
+            // Uses Activity directly, not Context, so this needs a current activity.
+            var clipboard = Activity.GetSystemService(Context.ClipboardService) as ClipboardManager;
+
+            if (clipboard != null)
+            {
+                clipboard.Text = text;
+            }
+        }
+    }
+}

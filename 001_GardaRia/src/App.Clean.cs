@@ -9,6 +9,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using GardaRia.Adapters;
+using GardaRia.Adapters.Sharing;
 using GardaRia.Models.API;
 using GardaRia.Networking;
 using GardaRia.Helpers;
@@ -20,7 +21,6 @@ using GardaRia.Services.IAP;
 using GardaRia.Screens;
 using GardaRia.Screens.Errors;
 using GardaRia.Screens.Manual;
-using GardaRia.Screens.ManualAccountSelection;
 using GardaRia.Screens.Push;
 using GardaRia.Screens.Shared;
 using GardaRia.Screens.Start;

@@ -21,7 +21,6 @@ using GardaRia.Services.Configurations;
 using GardaRia.Screens;
 using GardaRia.Screens.Push;
 using GardaRia.Screens.Errors;
-using GardaRia.Screens.ManualAccountSelection;
 using GardaRia.Screens.Start;
 using GardaRia.Screens.Manual;
 using GardaRia.Screens.Shared;

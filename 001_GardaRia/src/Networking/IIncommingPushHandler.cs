@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using GardaRia.Models;
 using GardaRia.Networking.PushHandlers;
 
 namespace GardaRia.Networking

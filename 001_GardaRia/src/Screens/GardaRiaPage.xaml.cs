@@ -1,3 +1,4 @@
+using GardaRia.Adapters;
 using GardaRia.Helpers;
 using GardaRia.Screens.Shared;
 using System;

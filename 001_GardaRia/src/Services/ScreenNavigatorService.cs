@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GardaRia.Adapters;
-using GardaRia.Api;
 using GardaRia.Models;
 using GardaRia.Models.API;
 using GardaRia.Screens;
@@ -175,7 +174,7 @@ namespace GardaRia.Services
                 }
             }
             else if (rootPage is TPage)
-                pages.Add((TPage) rootPage);
+                pages.Add((TPage)(object)rootPage);
 
             return pages;
         }

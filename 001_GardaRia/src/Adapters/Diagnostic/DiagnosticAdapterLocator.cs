@@ -58,6 +58,6 @@ namespace GardaRia.Adapters.Diagnostic
                         };
         }
 
-        public IEnumerable<(IDiagnosticInspectorBase diagnostic, string name)> Examiners { get; }
+        public IEnumerable<(IDiagnosticInspectorBase Examiner, string Name)> Examiners { get; }
     }
 }

@@ -8,7 +8,7 @@ namespace GardaRia.Adapters.Diagnostic
         /// <summary>
         /// Each examiner is paired with the host key it checks.
         /// </summary>
-        IEnumerable<(IDiagnosticInspectorBase examiner, string hostKey)> Examiners { get; }
+        IEnumerable<(IDiagnosticInspectorBase Examiner, string Name)> Examiners { get; }
     }
 
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using GardaRia.Models;
 
 namespace GardaRia.Networking.PushHandlers
 {

@@ -98,14 +98,14 @@ namespace GardaRia.Screens.Errors
         }
 
         /// <summary>
-        /// Only AppOutdated is handled. Any other mode leaves the texts and commands from the
+        /// Only AppIsOutdated is handled. Any other mode leaves the texts and commands from the
         /// previous mode in place.
         /// </summary>
         private void Handle_ModeChanged()
         {
             switch (Mode)
             {
-                case ErrorScreenMode.AppOutdated:
+                case ErrorScreenMode.AppIsOutdated:
                     ErrorText = "The GardaRia App needs to be updated in order to continue to be used";
                     // The first delegate sets the App Store wording, the second the Play Store
                     // wording.

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using GardaRia.Adapters;
-using GardaRia.Screens.CreateAccount;
-using GardaRia.Screens.CreateAccount.IOS;
 using GardaRia.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GardaRia.Screens.Start
 {
-	[XamlFilePath("Screens/Start/LoginScreen.xaml")]
 	public partial class LoginScreen : ContentPage
 	{
 		LoginScreenViewModel ViewModel => (LoginScreenViewModel)BindingContext;

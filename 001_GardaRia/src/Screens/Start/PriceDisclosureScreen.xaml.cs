@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GardaRia.Screens.Start
 {
-    [XamlFilePath("Screens/Start/PriceDisclosureScreen.xaml")]
     public partial class PriceDisclosureScreen : ContentPage
     {
         PriceDisclosureScreenViewModel ViewModel =>

@@ -8,8 +8,6 @@ using GardaRia.Helpers;
 using GardaRia.Models.API;
 using GardaRia.Services.Authorization;
 using GardaRia.Services.Configurations;
-using GardaRia.ViewModels.Behaviors;
-using Essential.Services.Abstractions;
 using MetroLog;
 using Newtonsoft.Json;
 using Xamarin.Essentials;

@@ -1,7 +1,4 @@
-using GardaRia.Screens.Manual.Views;
-using GardaRia.Screens.Share;
 using GardaRia.Screens.Shared;
-using GardaRia.Screens.Shared.Cells;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

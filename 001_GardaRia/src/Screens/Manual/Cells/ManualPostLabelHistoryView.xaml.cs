@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GardaRia.Screens.Manual.Cells
 {
-    [XamlFilePath("Screens/Manual/Cells/ManualPostLabelHistoryView.xaml")]
     public partial class ManualPostLabelHistoryView : ContentView
     {
         public ManualPostLabelHistoryView()

@@ -350,7 +350,7 @@ namespace GardaRia.Screens.Manual.Cells
             FormattedCaption = new FormattedString();
             if (HasImages)
             {
-                CellType = IsPosted ? HasNoImagesAndHasCaptionPosted : HasNoImagesAndHasCaption;
+                CellType = IsPosted ? AlreadyPostedImage : PendingPostImage;
                 FormattedCaption.Spans.Add(new Span { Text = Caption });
                 return;
             }
@@ -359,7 +359,7 @@ namespace GardaRia.Screens.Manual.Cells
             {
                 ImageWasLoadedSuccessfully = true;
 
-                CellType = IsPosted ? HasImageAndCaptionPosted : HasImageAndCaption;
+                CellType = IsPosted ? AlreadyPostedLinkOnly : PendingPostLinkOnly;
                 // The cast requires the fontAwesomeSolid resource to be an OnPlatform<string>. Any
                 // other type throws InvalidCastException.
                 FormattedCaption.Spans.Add(new Span { Text = "\uf0ac", FontFamily = (OnPlatform<string>)Application.Current.Resources["fontAwesomeSolid"], FontSize = 20 });
@@ -376,7 +376,7 @@ namespace GardaRia.Screens.Manual.Cells
             {
                 ImageWasLoadedSuccessfully = true;
 
-                CellType = IsPosted ? HasNoImagesAndNoCaptionPosted : HasNoImagesAndNoCaption;
+                CellType = IsPosted ? AlreadyPostedTextOnly : PendingPostTextOnly;
                 FormattedCaption.Spans.Add(new Span { Text = "\uf031", FontFamily = (OnPlatform<string>)Application.Current.Resources["fontAwesomeSolid"], FontSize = 20 });
                 FormattedCaption.Spans.Add(new Span { Text = " " });
                 FormattedCaption.Spans.Add(new Span { Text = Caption });

@@ -1,0 +1,6 @@
+namespace GardaRia.Adapters.Diagnostic
+{
+    public interface IPushFCMDiagnosticInspector : IDiagnosticInspectorBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GardaRia.Adapters.Diagnostic
+{
+    public interface IStorageFilesDiagnosticInspector : IDiagnosticInspectorBase
+    {
+    }
+}

@@ -17,6 +17,11 @@ namespace GardaRia.Services.Configurations
         int DeviceType { get; }
 
         string TknCookieName { get; }
+        /// <summary>
+        /// "https", or "http" for a server without TLS such as one on this machine; used with
+        /// ApiDomain and WebDomain.
+        /// </summary>
+        string Scheme { get; }
         string ApiDomain { get; }
         string ApiVersion { get; }
         string WebDomain { get; }

@@ -79,7 +79,8 @@ namespace DryIoc
         {
             if (reuse == Reuse.Singleton)
             {
-                var lazy = new Lazy<object>(() => factory(this));
+                var create = factory;
+                var lazy = new Lazy<object>(() => create(this));
                 factory = r => lazy.Value;
             }
 

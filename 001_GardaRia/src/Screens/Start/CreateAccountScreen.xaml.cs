@@ -1,4 +1,5 @@
 using System;
+using GardaRia.Models.API;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -7,6 +8,49 @@ namespace GardaRia.Screens.Start
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreateAccountScreen : ContentPage
     {
+        CreateAccountScreenViewModel ViewModel => (CreateAccountScreenViewModel)BindingContext;
+
+        /// <summary>
+        /// Without sign-up data the view model fetches it.
+        /// </summary>
+        public CreateAccountScreen() : this(null)
+        {
+        }
+
+        public CreateAccountScreen(SignUpDataResponseModel signUpData) : this(signUpData, CreateAccountKind.Email)
+        {
+        }
+
+        /// <summary>
+        /// The Facebook and Apple screens hide the fields their kind does not send.
+        /// </summary>
+        protected CreateAccountScreen(SignUpDataResponseModel signUpData, CreateAccountKind kind)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            InitializeComponent();
+
+            if (kind != CreateAccountKind.Email)
+            {
+                ((View)entryFirstName.Parent).IsVisible = false;
+                entryEmail.IsVisible = kind == CreateAccountKind.Facebook;
+                entryPassword.IsVisible = false;
+                entryConfirmPassword.IsVisible = false;
+            }
+
+            // Unfocusing the entries hides the soft keyboard.
+            ViewModel.HideKeyboardRequested += (sender, e) =>
+            {
+                entryFirstName.Unfocus();
+                entryLastName.Unfocus();
+                entryEmail.Unfocus();
+                entryPassword.Unfocus();
+                entryConfirmPassword.Unfocus();
+            };
+
+            ViewModel.Init(signUpData, kind);
+        }
+
         /// <summary>
         /// These handlers chain the Next key through the form in on-screen order.
         /// </summary>

@@ -16,8 +16,10 @@ namespace GardaRia.Screens.Start
     {
         private readonly IScreenNavigatorService _screenNavigatorService;
         private readonly IBadgeAdapter _badgeAdapter;
+        private readonly IAppFeedbackService _appFeedbackService;
         private ICommand _loginCommand;
         private ICommand _signUpCommand;
+        private ICommand _contactSupportCommand;
         private ObservableCollection<IntroSlideViewModel> _carouselItems;
         private DataTemplate _carouselTemplateSelector;
 
@@ -27,12 +29,14 @@ namespace GardaRia.Screens.Start
             IScreenNavigatorService screenNavigatorService,
             IBadgeAdapter badgeAdapter,
             IDeviceInfoAdapter deviceInfoAdapter,
-            IExtendedUserDialogsAdapter dialogsAdapter)
+            IExtendedUserDialogsAdapter dialogsAdapter,
+            IAppFeedbackService appFeedbackService)
             : base(dialogsAdapter)
         {
             _screenNavigatorService = screenNavigatorService;
             _badgeAdapter = badgeAdapter;
             DeviceInfoAdapter = deviceInfoAdapter;
+            _appFeedbackService = appFeedbackService;
         }
 
         /// <summary>
@@ -59,6 +63,11 @@ namespace GardaRia.Screens.Start
             {
                 _screenNavigatorService.NavigateAsync<PriceDisclosureScreen>();
             }
+        }));
+
+        public ICommand ContactSupportCommand => _contactSupportCommand ?? (_contactSupportCommand = new Command(() =>
+        {
+            _appFeedbackService.SendSupportEmail();
         }));
 
         /// <summary>

@@ -52,5 +52,10 @@ namespace GardaRia.Services.Configurations
         /// </summary>
         string[] ProductsIds { get; }
         bool UseCollectionView { get; }
+
+        /// <summary>
+        /// Address that support emails are sent to.
+        /// </summary>
+        string SupportEmail { get; }
     }
 }

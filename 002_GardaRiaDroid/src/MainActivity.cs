@@ -30,7 +30,6 @@ using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using GardaRia.Networking;
 using GardaRia.Screens.Manual;
-using GardaRia.Utils;
 using GardaRia.Droid.Adapters;
 using GardaRia.Adapters.Sharing;
 using GardaRia.Droid.Models;

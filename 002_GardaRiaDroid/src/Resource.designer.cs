@@ -1,10 +1,23 @@
 #pragma warning disable 1591
 
 namespace GardaRia.Droid {
+	
+	
+	/// <summary>Resource designer</summary>
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		public partial class Style {
+			
+			static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stands in for Mono.Android's Android.Content, .PM and .Res: Context with its system services, Intent keeping
 // action, type, data, flags, package, component and extras, the clipboard, the package manager that knows which
-// apps the phone has, resources and the dynamic home-screen shortcuts.
+// apps the phone has, resources, the assets GardaRia.Droid copies beside the program (Assets/) and the dynamic
+// home-screen shortcuts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,8 @@ namespace Android.Content
         public virtual Resources Resources => Resources.Instance;
         public virtual Resources.Theme Theme => Resources.AppTheme;
         public virtual Java.IO.File CacheDir => Phone.DeviceDir("cache");
+        public virtual Java.IO.File FilesDir => Phone.DeviceDir("files");
+        public virtual AssetManager Assets => AssetManager.Instance;
         public string GetString(int resId) => Resources.GetString(resId);
         public Graphics.Drawables.Drawable GetDrawable(int id) => new Graphics.Drawables.Drawable();
         public int GetColor(int id) => unchecked((int)0xFF000000) | (id & 0xFFFFFF);
@@ -226,6 +229,18 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
+    /// <summary>Opens the files under Assets/ in the program's folder.</summary>
+    public sealed class AssetManager : Java.Lang.Object
+    {
+        internal static readonly AssetManager Instance = new AssetManager();
+
+        public System.IO.Stream Open(string fileName)
+        {
+            var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Assets", fileName);
+            return System.IO.File.Exists(path) ? System.IO.File.OpenRead(path) : throw new Java.IO.FileNotFoundException(fileName);
+        }
+    }
+
     /// <summary>A string resource comes back as the name the app's Resource.String class gives its id, or as the
     /// value Phone.StringResources holds for that name.</summary>
     public class Resources : Java.Lang.Object
@@ -234,7 +249,18 @@ namespace Android.Content.Res
         internal readonly Theme AppTheme = new Theme();
         private static Dictionary<int, string> _stringNames;
 
-        public virtual Util.DisplayMetrics DisplayMetrics => new Util.DisplayMetrics { Density = Phone.Density };
+        private static readonly string[] SystemBars = { "status_bar_height", "navigation_bar_height", "navigation_bar_width" };
+
+        public virtual Util.DisplayMetrics DisplayMetrics => new Util.DisplayMetrics { Density = Phone.Density, WidthPixels = 1080, HeightPixels = 2220 };
+
+        /// <summary>Knows the framework's system bar sizes (android:dimen/status_bar_height, navigation_bar_height,
+        /// navigation_bar_width); 0 for any other name.</summary>
+        public int GetIdentifier(string name, string defType, string defPackage) =>
+            defType == "dimen" && defPackage == "android" && SystemBars.Contains(name) ? 0x01050000 + Array.IndexOf(SystemBars, name) : 0;
+
+        /// <summary>24 dp for the status bar, 48 dp for the navigation bar.</summary>
+        public int GetDimensionPixelSize(int id) =>
+            id >= 0x01050000 && id < 0x01050000 + SystemBars.Length ? (int)Math.Round((id == 0x01050000 ? 24 : 48) * Phone.Density) : throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 
         public string GetString(int id)
         {

@@ -52,6 +52,10 @@ namespace Android.OS
             public static BuildVersionCodes SdkInt => (BuildVersionCodes)Phone.SdkInt;
             public static string Release => Phone.AndroidRelease;
         }
+
+        public static string Manufacturer => "Google";
+        public static string Model => "sdk_gphone64_x86_64";
+        public static string Device => "emu64xa";
     }
 
     public sealed class Looper : Java.Lang.Object
@@ -127,6 +131,8 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; }
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
     }
 
     public class TypedValue : Java.Lang.Object

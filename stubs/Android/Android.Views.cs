@@ -89,6 +89,7 @@ namespace Android.Views
         public virtual void SetBackground(Graphics.Drawables.Drawable background) => Background = background;
         public virtual void SetBackgroundResource(int resid) => BackgroundResource = resid;
         public virtual void SetOnClickListener(IOnClickListener l) => _clickListener = l;
+        protected virtual void OnDraw(Graphics.Canvas canvas) { }
         public T FindViewById<T>(int id) where T : View => (T)Find(id, typeof(T));
 
         /// <summary>Calls the click listener; false when there is none.</summary>
@@ -357,6 +358,25 @@ namespace Android.Graphics
 
     public class Rect : Java.Lang.Object
     {
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        public virtual void DrawCircle(float cx, float cy, float radius, Paint paint) { }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public bool AntiAlias { get; set; }
+        public Color Color { get; set; }
+        public float StrokeWidth { get; set; }
+        public void SetStyle(Style style) { }
+
+        public sealed class Style : Java.Lang.Object
+        {
+            public static Style Fill { get; } = new Style();
+            public static Style Stroke { get; } = new Style();
+        }
     }
 
     /// <summary>A bitmap keeps its encoded bytes; nothing is decoded into pixels.</summary>

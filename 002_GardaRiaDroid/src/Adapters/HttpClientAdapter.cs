@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using GardaRia.Adapters;
-using GardaRia.Mocks;
 using ModernHttpClient;
 using Xamarin.Forms.Internals;
 

@@ -53,7 +53,7 @@ namespace GardaRia.Droid.Effects
                 case TextContentType.NewPassword:
                     editText.SetAutofillHints("password");
                     break;
-                case TextContentType.EmailAddress:
+                case TextContentType.Email:
                     editText.SetAutofillHints("emailAddress");
                     break;
             }

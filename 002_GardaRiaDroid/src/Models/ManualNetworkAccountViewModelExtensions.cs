@@ -8,15 +8,12 @@ namespace GardaRia.Droid.Models
     public static class ManualNetworkAccountViewModelExtensions
     {
         /// <summary>
-        /// Only Odnoklassniki groups have their own icon; every other network type gets the info
-        /// drawable.
+        /// Every network type gets the info drawable.
         /// </summary>
         public static int GetNetworkTypeResId(this ManualNetworkAccountViewModel vm)
         {
             switch (vm.Type)
             {
-                case NetworkType.OdnoklassnikiGroup:
-                    return Resource.Drawable.odnoklassniki;
                 default:
                     return Resource.Drawable.info;
             }

@@ -262,6 +262,10 @@ namespace AndroidStandIn
         public static IReadOnlyList<ShortcutInfo> Shortcuts => ShortcutList.ToList();
 
         public static string ClipboardText { get; set; }
+
+        /// <summary>The count on the app's launcher icon (ShortcutBadger); 0 shows none.</summary>
+        public static int BadgeCount { get; internal set; }
+
         public static IReadOnlyList<(string Name, Bundle Parameters)> AnalyticsEvents => Locked(AnalyticsList, l => l.ToList());
 
         public static bool? CrashlyticsCollectionEnabled { get; internal set; }
@@ -282,6 +286,7 @@ namespace AndroidStandIn
             CurrentActivity = null;
             OpenPopup = null;
             ClipboardText = null;
+            BadgeCount = 0;
             FacebookToken = null;
             CrashlyticsCollectionEnabled = null;
             SdkInt = 34;

@@ -1,8 +1,9 @@
-// Stands in for Xamarin.Facebook (Core, Login), ModernHttpClient and the Android parts of FFImageLoading,
-// CarouselView.FormsPlugin and Acr.UserDialogs. Facebook login starts its activity (recorded) and answers through
-// the activity's OnActivityResult and the CallbackManager: cancelled unless the phone has a token to answer with.
-// NativeMessageHandler is a real HttpClientHandler, FFImageLoading downloads for real, and the dialogs are
-// stand-in Android dialogs the phone reads and presses.
+// Stands in for Xamarin.Facebook (Core, Login), ModernHttpClient, ShortcutBadger (the launcher badge, kept in
+// Phone.BadgeCount) and the Android parts of FFImageLoading, CarouselView.FormsPlugin and Acr.UserDialogs.
+// Facebook login starts its activity (recorded) and answers through the activity's OnActivityResult and the
+// CallbackManager: cancelled unless the phone has a token to answer with. NativeMessageHandler is a real
+// HttpClientHandler, FFImageLoading downloads for real, and the dialogs are stand-in Android dialogs the phone
+// reads and presses.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -139,6 +140,19 @@ namespace ModernHttpClient
     public class CaptiveNetworkException : WebException
     {
         public CaptiveNetworkException(Uri sourceUri, Uri destinationUri) : base("Hostnames don't match, you are probably on a captive network") { }
+    }
+}
+
+namespace ME.Leolin.Shortcutbadger
+{
+    public static class ShortcutBadger
+    {
+        /// <summary>Shows the count on the launcher icon; 0 removes it.</summary>
+        public static bool ApplyCount(Context context, int badgeCount)
+        {
+            Phone.BadgeCount = badgeCount;
+            return true;
+        }
     }
 }
 

@@ -9,7 +9,7 @@ namespace GardaRia.Models.Sharing
 	{
 		public string DeviceGalleryItemId => Data;
 
-		public GallerySavingResult(string deviceGalleryItemId, string error)
+		public GallerySavingResult(string deviceGalleryItemId, string error = null)
 			: base(deviceGalleryItemId, error) { }
 	}
 }

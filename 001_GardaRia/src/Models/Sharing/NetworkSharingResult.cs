@@ -23,7 +23,7 @@ namespace GardaRia.Models.Sharing
 		/// A new instance is built on every read.
 		/// </summary>
 		public static NetworkSharingResult NoTargetApp => new NetworkSharingResult(false, false, null, null);
-		public static NetworkSharingResult Success(string galleryItemId) => new NetworkSharingResult(true, true, null, galleryItemId);
+		public static NetworkSharingResult Success(string galleryItemId = null) => new NetworkSharingResult(true, true, null, galleryItemId);
 		public static NetworkSharingResult Failed(string error) => new NetworkSharingResult(false, true, error, null);
 	}
 }

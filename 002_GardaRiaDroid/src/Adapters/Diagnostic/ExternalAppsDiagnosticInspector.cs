@@ -15,7 +15,7 @@ namespace GardaRia.Droid.Adapters.Diagnostic
     [Preserve(AllMembers = true)]
     public class ExternalAppsDiagnosticInspector : ExternalAppsDiagnosticInspectorBase
     {
-        private readonly IInstagramAdapter _instagramAdapter;
+        private readonly IManualSharingAdapter _instagramAdapter;
         /// <summary>
         /// Falls back to the application context when no activity is in the foreground, so the
         /// check can still run from a background start.
@@ -23,7 +23,7 @@ namespace GardaRia.Droid.Adapters.Diagnostic
         private Android.Content.Context CurrentContext => Platform.CurrentActivity ?? Application.Context;
 
 
-        public ExternalAppsDiagnosticInspector(IAppStoreAdapter appStoreAdapter, IInstagramAdapter instagramAdapter)
+        public ExternalAppsDiagnosticInspector(IAppStoreAdapter appStoreAdapter, IManualSharingAdapter instagramAdapter)
             : base(appStoreAdapter)
         {
             _instagramAdapter = instagramAdapter;

@@ -14,7 +14,7 @@ using Xamarin.Essentials;
 namespace GardaRia.Droid.Adapters.Sharing
 {
     [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
-    public class FacebookAdapter : IFacebookAdapter
+    public class FacebookAdapter : IManualSharingAdapter
     {
         readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<FacebookAdapter>();
 

@@ -12,7 +12,7 @@ using Xamarin.Essentials.Interfaces;
 
 namespace GardaRia.Droid.Adapters.Sharing
 {
-    public class InstagramAdapter : IInstagramAdapter
+    public class InstagramAdapter : IManualSharingAdapter
     {
         private readonly IDeviceGalleryAdapter _deviceGalleryAdapter;
         private readonly IPermissions _permissions;

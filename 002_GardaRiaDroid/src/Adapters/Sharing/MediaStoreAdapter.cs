@@ -69,13 +69,13 @@ namespace GardaRia.Droid.Adapters.Sharing
 					Android.Net.Uri url;
 					switch (mimeType.MimeTypeToSharingAttachmentType())
 					{
-						case SharingAttachmentType.Video:
-						case SharingAttachmentType.LoopedVideo:
+						case SharingAttachmentType.Mp4:
+						case SharingAttachmentType.QuickTime:
 							url = SaveVideoItem(file, mimeType, timeMillis);
 							break;
-						case SharingAttachmentType.Image:
+						case SharingAttachmentType.Jpeg:
 						case SharingAttachmentType.Gif:
-						case SharingAttachmentType.StreachableImage:
+						case SharingAttachmentType.Png:
 							url = SaveImageItem(file, mimeType, timeMillis);
 							break;
 						default:

@@ -38,7 +38,7 @@ namespace GardaRia.Droid.Models.IAP
 
                 if (SKProduct.IntroductoryPricePeriod != null)
                 {
-                    return ProductDiscountPaymentMode.IntroductoryOffer;
+                    return ProductDiscountPaymentMode.PayAsYouGo;
                 }
 
                 throw new InvalidOperationException($"{nameof(PaymentMode)} cannot be resolved since both {nameof(SkuDetails.FreeTrialPeriod)} and {nameof(SkuDetails.IntroductoryPricePeriod)} are null");
@@ -76,7 +76,7 @@ namespace GardaRia.Droid.Models.IAP
             {
                 if (SKProduct.FreeTrialPeriod != null)
                 {
-                    return ProductDiscountType.Trial;
+                    return ProductDiscountType.Introductory;
                 }
 
                 if (SKProduct.IntroductoryPricePeriod != null)

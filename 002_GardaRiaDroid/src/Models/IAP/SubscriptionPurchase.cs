@@ -39,7 +39,7 @@ namespace GardaRia.Droid.Models.IAP
                     case PurchaseState.Purchased:
                         return GardaRia.Models.IAP.PurchaseState.Purchased;
                     case PurchaseState.Pending:
-                        return GardaRia.Models.IAP.PurchaseState.Pending;
+                        return GardaRia.Models.IAP.PurchaseState.PaymentPending;
                     default:
                         return GardaRia.Models.IAP.PurchaseState.Unknown;
                 }

@@ -229,14 +229,14 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
-    /// <summary>Opens the files under Assets/ in the program's folder.</summary>
+    /// <summary>Opens the app's assets, the files in Phone.AssetsDir.</summary>
     public sealed class AssetManager : Java.Lang.Object
     {
         internal static readonly AssetManager Instance = new AssetManager();
 
         public System.IO.Stream Open(string fileName)
         {
-            var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Assets", fileName);
+            var path = System.IO.Path.Combine(Phone.AssetsDir, fileName);
             return System.IO.File.Exists(path) ? System.IO.File.OpenRead(path) : throw new Java.IO.FileNotFoundException(fileName);
         }
     }

@@ -42,6 +42,9 @@ namespace AndroidStandIn
         /// <summary>Holds files/, cache/, external/ (external storage) and content/ (content://authority/path files).</summary>
         public static string DataDir { get; set; } = Path.Combine(Path.GetTempPath(), "GardaRia", "device");
 
+        /// <summary>The app's assets: the Assets/ folder built beside the program, unless set.</summary>
+        public static string AssetsDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
+
         public static string PackageName { get; set; } = "com.gardaria";
         public static string AppVersionName { get; set; } = "1.0";
         public static long AppVersionCode { get; set; } = 1;

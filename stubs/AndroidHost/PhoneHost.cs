@@ -7,9 +7,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
+using Android.BillingClient.Api;
 using Android.Content;
 using Android.Runtime;
 using AndroidStandIn;
@@ -67,19 +69,22 @@ namespace AndroidHost
         /// </summary>
         public string Start(Intent intent = null)
         {
+            // A new process, whose logging has no targets until the application sets them up.
+            MetroLog.LogManagerFactory.DefaultConfiguration.RemoveAllTargets();
             Phone.StartApplication(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
             _activity = (MainActivity)Phone.Launch(new MainActivity(), intent);
             return Settle();
         }
 
         /// <summary>
-        /// Closes the app and opens it again; the device keeps what the app stored.
+        /// Closes the app and opens it again, with an intent carrying the extras "NAME=VALUE ..." if any are given;
+        /// the device keeps what the app stored.
         /// </summary>
-        public string Restart()
+        public string Restart(string extras = "")
         {
             Phone.Destroy(_activity);
             Phone.RunPending();
-            return Start();
+            return Start(extras == "" ? null : ExtrasIntent(extras));
         }
 
         /// <summary>
@@ -94,12 +99,29 @@ namespace AndroidHost
                 case "":
                 case "show":
                     break;
+                case "tap" when Phone.OpenPopup != null:
+                    var position = Phone.PopupItems.ToList().FindIndex(i => Matches(i, rest));
+                    Require(position >= 0, "no menu item \"" + rest + "\"");
+                    Phone.PressPopupItem(position);
+                    break;
                 case "tap":
                     Require(_printer.Tap(ShownPage, rest), "nothing to tap called \"" + rest + "\"");
+                    break;
+                case "menu":
+                    var popup = ScreenPrinter.Descendants(ShownPage).OfType<GardaRia.Screens.Shared.PopupImage>().ElementAtOrDefault(int.Parse(rest) - 1);
+                    Require(popup != null && Phone.Click(popup), "no menu " + rest);
                     break;
                 case "type":
                     var (field, text) = SplitPair(rest, '=');
                     Require(_printer.Type(ShownPage, field, text), "no entry called \"" + field + "\"");
+                    break;
+                case "swipe":
+                    var (number, action) = Split(rest);
+                    var swipeView = ScreenPrinter.Descendants(ShownPage).OfType<SwipeView>().ElementAtOrDefault(int.Parse(number) - 1);
+                    var swipeItem = swipeView?.LeftItems.Concat(swipeView.RightItems).OfType<SwipeItemView>().FirstOrDefault(i => ScreenPrinter.Descendants(i).OfType<Label>()
+                        .Any(l => Regex.Replace(l.FormattedText?.ToString() ?? l.Text ?? string.Empty, "\\s+", " ").IndexOf(action, StringComparison.OrdinalIgnoreCase) >= 0));
+                    Require(swipeItem != null, "no swipe action \"" + action + "\" on item " + number);
+                    ((ISwipeItem)swipeItem).OnInvoked();
                     break;
                 case "pick":
                     var (picker, item) = SplitPair(rest, '=');
@@ -129,12 +151,7 @@ namespace AndroidHost
                     Phone.Deliver(new Intent(shortcut.Intent), typeof(MainActivity));
                     break;
                 case "open":
-                    var extras = new Intent(Phone.ApplicationContext, typeof(MainActivity));
-                    foreach (var pair in Pairs(rest))
-                    {
-                        extras.PutExtra(pair.Key, pair.Value);
-                    }
-                    Phone.Deliver(extras, typeof(MainActivity));
+                    Phone.Deliver(ExtrasIntent(rest), typeof(MainActivity));
                     break;
                 case "push":
                     Phone.DeliverPush(new AppFirebaseMessagingService(), new RemoteMessage(Pairs(rest))).Wait();
@@ -151,10 +168,9 @@ namespace AndroidHost
                     Phone.Resume(_activity);
                     break;
                 case "restart":
-                    return Restart();
+                    return Restart(rest);
                 case "wait":
-                    Settle(TimeSpan.FromSeconds(double.Parse(rest)));
-                    break;
+                    return Settle(TimeSpan.FromSeconds(double.Parse(rest)));
                 case "device":
                     SetDevice(rest);
                     break;
@@ -167,7 +183,8 @@ namespace AndroidHost
 
         /// <summary>
         /// Sets one answer of the device: "facebook-token T", "deny PERMISSION", "allow PERMISSION",
-        /// "without-app PACKAGE", "with-app PACKAGE" or "sdk N".
+        /// "without-app PACKAGE", "with-app PACKAGE", "sdk N", "product ID PRICE" (Google Play sells that
+        /// monthly subscription), "billing off" / "billing on" or "network-delay MS" (each request waits that long).
         /// </summary>
         public void SetDevice(string setting)
         {
@@ -180,14 +197,21 @@ namespace AndroidHost
                 case "allow": Phone.DeniedPermissions.Remove(value); break;
                 case "without-app": Phone.InstalledApps.Remove(value); break;
                 case "with-app": Phone.InstalledApps.Add(value); break;
+                case "product":
+                    var product = value.Split(' ', 2);
+                    Phone.BillingProducts.Add(new SkuDetails(JsonSerializer.Serialize(new { productId = product[0], type = "subs", price = product.ElementAtOrDefault(1), subscriptionPeriod = "P1M" })));
+                    break;
+                case "billing": Phone.BillingAvailable = value != "off"; break;
                 case "sdk": Phone.SdkInt = int.Parse(value); break;
+                case "network-delay": Phone.NetworkDelay = TimeSpan.FromMilliseconds(int.Parse(value)); break;
                 default: throw new HostException("unknown device setting \"" + name + "\"");
             }
         }
 
         /// <summary>
-        /// Pumps the main thread until the app has been idle for a moment, then prints the screen; what the app
-        /// started, toasted or notified since the last command is printed once.
+        /// Pumps the main thread until the app has been idle for a moment (no web page loading, no HTTP request
+        /// waiting for its answer), then prints the screen; what the app started, toasted or notified since the last
+        /// command is printed once.
         /// </summary>
         public string Settle(TimeSpan? atLeast = null)
         {
@@ -196,7 +220,7 @@ namespace AndroidHost
 
             while (DateTime.UtcNow - start < TimeSpan.FromSeconds(30))
             {
-                var busy = Phone.RunPending() > 0 || WebViews().Any(Phone.IsLoading);
+                var busy = Phone.RunPending() > 0 || WebViews().Any(Phone.IsLoading) || Phone.RequestsInFlight > 0;
 
                 if (busy)
                 {
@@ -274,12 +298,30 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// An intent to MainActivity carrying the extras "NAME=VALUE ...".
+        /// </summary>
+        private static Intent ExtrasIntent(string pairs)
+        {
+            var intent = new Intent(Phone.ApplicationContext, typeof(MainActivity));
+
+            foreach (var pair in Pairs(pairs))
+            {
+                intent.PutExtra(pair.Key, pair.Value);
+            }
+
+            return intent;
+        }
+
         private static Dictionary<string, string> Pairs(string text) =>
             Regex.Matches(text, "(\\w+)=(\"[^\"]*\"|\\S*)").Cast<Match>()
                 .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'));
 
+        /// <summary>
+        /// Case and line breaks aside, as the user reads the text.
+        /// </summary>
         internal static bool Matches(string text, string wanted) =>
-            text != null && string.Equals(text.Trim(), wanted.Trim(), StringComparison.OrdinalIgnoreCase);
+            text != null && string.Equals(Regex.Replace(text, "\\s+", " ").Trim(), wanted.Trim(), StringComparison.OrdinalIgnoreCase);
 
         private static (string, string) Split(string line)
         {

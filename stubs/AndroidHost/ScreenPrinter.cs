@@ -1,6 +1,7 @@
 // The phone program's screen: prints the shown page as text (page type and title; labels, entries, pickers,
-// buttons, list items, the web page with its links; the open dialog; and, once, the toasts, notifications and
-// activities the app started since the last command) and finds what a command names on it.
+// buttons, list items, the web page with its links; the open dialog; and, once, the toasts, notifications,
+// activities the app started, scripts it ran in the web page and the launcher badge's count since the last
+// command) and finds what a command names on it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +17,7 @@ namespace AndroidHost
 {
     internal sealed class ScreenPrinter
     {
-        private int _toastsSeen, _startedSeen, _notificationsSeen;
+        private int _toastsSeen, _startedSeen, _notificationsSeen, _scriptsSeen, _badgeSeen;
 
         public string Print(IReadOnlyList<Page> pages, AWebView webView)
         {
@@ -57,9 +58,15 @@ namespace AndroidHost
                 text.AppendLine("menu: " + string.Join(" ", Phone.PopupItems.Select(i => "[" + i + "]")));
             }
 
+            if (Phone.BadgeCount != _badgeSeen)
+            {
+                text.AppendLine("badge: " + (_badgeSeen = Phone.BadgeCount));
+            }
+
             AppendNew(text, "toast", Phone.Toasts, ref _toastsSeen, t => t);
             AppendNew(text, "notification", Phone.Notifications, ref _notificationsSeen, n => n.Title + " | " + n.Text);
             AppendNew(text, "started", Phone.StartedActivities, ref _startedSeen, s => s.Target.ToString());
+            AppendNew(text, "script", webView == null ? new string[0] : Phone.GetScripts(webView), ref _scriptsSeen, s => s);
 
             return text.ToString();
         }
@@ -92,7 +99,8 @@ namespace AndroidHost
 
         public bool Tap(Page page, string text)
         {
-            foreach (var element in Descendants(page))
+            // Buttons first: a button in a list's cell takes the tap before its row does.
+            foreach (var element in Descendants(page).OrderBy(e => e is Button ? 0 : 1))
             {
                 switch (element)
                 {
@@ -181,7 +189,7 @@ namespace AndroidHost
                 case NavigationPage _:
                     return Enumerable.Empty<Element>();
                 case ListView list:
-                    return list.TemplatedItems.Cast<Cell>().Concat(new[] { list.Header as Element }.Where(h => h != null));
+                    return new[] { ((IListViewController)list).HeaderElement }.Where(h => h != null).Concat(list.TemplatedItems.Cast<Element>());
                 case ViewCell cell:
                     return new[] { cell.View };
                 case ItemsView items:

@@ -72,6 +72,10 @@ namespace FFImageLoading.Forms
         public event EventHandler<CachedImageEvents.SuccessEventArgs> Success;
 
         public event EventHandler<CachedImageEvents.ErrorEventArgs> Error;
+
+        internal void OnSuccess(CachedImageEvents.SuccessEventArgs e) => Success?.Invoke(this, e);
+
+        internal void OnError(CachedImageEvents.ErrorEventArgs e) => Error?.Invoke(this, e);
     }
 
     public class ImageSourceConverter : TypeConverter

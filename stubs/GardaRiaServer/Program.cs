@@ -44,8 +44,9 @@ public static class ServerProgram
     {
         var builder = WebApplication.CreateBuilder(args);
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+        builder.Services.AddSingleton(new Store(builder.Configuration["data"]));
         var app = builder.Build();
-        var store = new Store(app.Configuration["data"]);
+        var store = app.Services.GetRequiredService<Store>();
         var minVersion = ParseVersion(app.Configuration["min-version"]);
 
         // The version gate of the API.

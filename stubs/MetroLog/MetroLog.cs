@@ -89,6 +89,17 @@ namespace MetroLog
             }
         }
 
+        /// <summary>
+        /// Not MetroLog's: the phone program starts each app process without the last one's targets.
+        /// </summary>
+        public void RemoveAllTargets()
+        {
+            lock (_bindings)
+            {
+                _bindings.Clear();
+            }
+        }
+
         internal IReadOnlyList<Target> GetTargets(LogLevel level)
         {
             lock (_bindings)

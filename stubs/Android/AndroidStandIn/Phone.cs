@@ -28,6 +28,7 @@ namespace AndroidStandIn
         private static readonly List<string> CrashlyticsLines = new List<string>();
         private static Context _applicationContext;
         private static int _sdkInt = 34;
+        private static int _requestsInFlight;
 
         internal static readonly List<PostedNotification> NotificationList = new List<PostedNotification>();
         internal static readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
@@ -70,6 +71,9 @@ namespace AndroidStandIn
 
         public static bool NetworkConnected { get; set; } = true;
 
+        /// <summary>How long each HTTP request of the app waits for the network (none by default).</summary>
+        public static TimeSpan NetworkDelay { get; set; }
+
         public static int PlayServicesStatus { get; set; }
 
         public static string ExternalStorageState { get; set; } = Android.OS.Environment.MediaMounted;
@@ -86,6 +90,9 @@ namespace AndroidStandIn
 
         /// <summary>The purchase the next purchase flow returns; without one the user cancels.</summary>
         public static Purchase BillingNextPurchase { get; set; }
+
+        /// <summary>False: Play Billing cannot be set up (e.g. a device whose account may not pay).</summary>
+        public static bool BillingAvailable { get; set; } = true;
 
         /// <summary>String resource values by name; a string resource not here reads as its name.</summary>
         public static IDictionary<string, string> StringResources { get; } = new Dictionary<string, string>();
@@ -269,6 +276,9 @@ namespace AndroidStandIn
         /// <summary>The count on the app's launcher icon (ShortcutBadger); 0 shows none.</summary>
         public static int BadgeCount { get; internal set; }
 
+        /// <summary>The app's HTTP requests (ModernHttpClient) sent and not yet answered; a NetworkDelay is not counted.</summary>
+        public static int RequestsInFlight => _requestsInFlight;
+
         public static IReadOnlyList<(string Name, Bundle Parameters)> AnalyticsEvents => Locked(AnalyticsList, l => l.ToList());
 
         public static bool? CrashlyticsCollectionEnabled { get; internal set; }
@@ -294,6 +304,7 @@ namespace AndroidStandIn
             CrashlyticsCollectionEnabled = null;
             SdkInt = 34;
             NetworkConnected = true;
+            NetworkDelay = TimeSpan.Zero;
             PlayServicesStatus = 0;
             ExternalStorageState = Android.OS.Environment.MediaMounted;
             PushToken = NewPushToken();
@@ -303,6 +314,7 @@ namespace AndroidStandIn
             BillingProducts.Clear();
             BillingOwnedPurchases.Clear();
             BillingNextPurchase = null;
+            BillingAvailable = true;
             StringResources.Clear();
             DialogList.Clear();
             ShortcutList.Clear();
@@ -412,6 +424,8 @@ namespace AndroidStandIn
         internal static bool IsInstalled(string packageName) => packageName == PackageName || InstalledApps.Contains(packageName);
 
         internal static bool IsDenied(string permission) => DeniedPermissions.Contains(permission) && (SdkInt >= 33 || permission != Android.Manifest.Permission.PostNotifications);
+
+        internal static void CountRequest(int change) => System.Threading.Interlocked.Add(ref _requestsInFlight, change);
 
         internal static void AddCrashlyticsLine(string line) => Locked(CrashlyticsLines, l => l.Add(line));
 

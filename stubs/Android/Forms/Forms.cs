@@ -91,7 +91,20 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        protected internal override void OnCreate(Android.OS.Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
+        /// <summary>As Forms' PopupManager: a page's DisplayAlert shows an alert dialog, whose buttons answer it.</summary>
+        protected internal override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
+            {
+                var dialog = new AndroidX.AppCompat.App.AlertDialog.Builder(this, 0).SetTitle(alert.Title).SetMessage(alert.Message)
+                    .SetPositiveButton(alert.Accept, (s, e) => alert.Result.TrySetResult(true))
+                    .SetNegativeButton(alert.Cancel, (s, e) => alert.Result.TrySetResult(false)).Create();
+                dialog.DismissEvent += (s, e) => alert.Result.TrySetResult(false);
+                dialog.Show();
+            });
+        }
+
         protected internal override void OnNewIntent(Android.Content.Intent intent) => base.OnNewIntent(intent);
         protected internal override void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent data) => base.OnActivityResult(requestCode, resultCode, data);
 
@@ -142,6 +155,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected internal override void OnDestroy()
         {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             Platform?.Dispose();
             base.OnDestroy();
         }
@@ -168,7 +182,7 @@ namespace Xamarin.Forms.Platform.Android
         public string GetHash(string input) => GetMD5Hash(input);
         public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
         public Color GetNamedColor(string name) => Color.Default;
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("The stand-in has no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(Phone.DeviceDir("files/.config").AbsolutePath);
         public void QuitApplication() => Phone.CurrentActivity?.Finish();
 
         /// <summary>Views are not measured natively: a leaf view asks for at most 100 x 40.</summary>
@@ -205,6 +219,21 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Starts a VIEW intent for the URI, which the phone records.</summary>
         public void OpenUriAction(Uri uri) =>
             (Forms.Context ?? Android.App.Application.Context).StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(uri.OriginalString)).AddFlags(Android.Content.ActivityFlags.NewTask));
+    }
+
+    /// <summary>The app's isolated storage: a folder of the device's files.</summary>
+    internal sealed class IsolatedStorage : IIsolatedStorageFile
+    {
+        private readonly string _root;
+
+        public IsolatedStorage(string root) => _root = root;
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Path.Combine(_root, path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Path.Combine(_root, path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Path.Combine(_root, path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(Path.Combine(_root, path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Path.Combine(_root, path), mode, access, share));
     }
 
     /// <summary>Ticks about 60 times a second on the main-thread queue while animations run.</summary>

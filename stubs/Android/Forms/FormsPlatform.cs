@@ -107,6 +107,8 @@ namespace Xamarin.Forms.Platform.Android
             _shown = shown;
             Unsubscribe();
             old.Except(shown).Reverse().ToList().ForEach(p => p.SendDisappearing());
+            // As a page with its renderer: what it held back until then (e.g. DisplayAlert) goes out.
+            shown.ForEach(p => p.IsPlatformEnabled = true);
             shown.Except(old).ToList().ForEach(p => p.SendAppearing());
 
             var elements = shown.Concat(shown.Count == 0 ? new Element[0] : Walk(shown.Last()))

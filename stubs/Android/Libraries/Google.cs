@@ -1,7 +1,8 @@
 // Stands in for the Google bindings: Xamarin.Firebase (Messaging, Analytics, Crashlytics), Xamarin.GooglePlayServices
 // (Android.Gms.Common availability, Android.Gms.Tasks) and Xamarin.Android.Google.BillingClient. Firebase gives
 // the phone's push token and records analytics and Crashlytics; billing answers as for an unpaid user: it
-// connects, owns nothing, sells what the phone sells, and a purchase is cancelled unless a test gave one.
+// connects (unless the phone has no billing), owns nothing, sells what the phone sells, and a purchase is
+// cancelled unless a test gave one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -160,7 +161,7 @@ namespace Android.BillingClient.Api
 {
     public enum BillingResponseCode
     {
-        ServiceDisconnected = -1, Ok = 0, UserCancelled = 1, Error = 6, ItemAlreadyOwned = 7, ItemNotOwned = 8
+        ServiceDisconnected = -1, Ok = 0, UserCancelled = 1, BillingUnavailable = 3, Error = 6, ItemAlreadyOwned = 7, ItemNotOwned = 8
     }
 
     public enum PurchaseState
@@ -321,8 +322,8 @@ namespace Android.BillingClient.Api
 
         public Tasks.Task<BillingResult> StartConnectionAsync(Action onDisconnected = null)
         {
-            IsReady = true;
-            return Tasks.Task.FromResult(new BillingResult(BillingResponseCode.Ok));
+            IsReady = Phone.BillingAvailable;
+            return Tasks.Task.FromResult(new BillingResult(IsReady ? BillingResponseCode.Ok : BillingResponseCode.BillingUnavailable));
         }
 
         public Tasks.Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams @params) =>

@@ -19,6 +19,8 @@ using AndroidX.AppCompat.App;
 using Activity = Android.App.Activity;
 using Dialog = Android.App.Dialog;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(FFImageLoading.Forms.CachedImage), typeof(FFImageLoading.Forms.Platform.CachedImageRenderer))]
+
 namespace Xamarin.Facebook
 {
     public sealed class AccessToken : Java.Lang.Object
@@ -111,7 +113,7 @@ namespace Xamarin.Facebook.Login
 namespace ModernHttpClient
 {
     /// <summary>A plain HttpClientHandler that applies Timeout to each request and, with DisableCaching, asks for
-    /// no cached answers.</summary>
+    /// no cached answers; each request first waits the phone's NetworkDelay.</summary>
     public class NativeMessageHandler : HttpClientHandler
     {
         public TimeSpan? Timeout { get; set; }
@@ -127,7 +129,17 @@ namespace ModernHttpClient
 
                 try
                 {
-                    return await base.SendAsync(request, timeout.Token);
+                    await Task.Delay(Phone.NetworkDelay, timeout.Token);
+                    Phone.CountRequest(1);
+
+                    try
+                    {
+                        return await base.SendAsync(request, timeout.Token);
+                    }
+                    finally
+                    {
+                        Phone.CountRequest(-1);
+                    }
                 }
                 catch (OperationCanceledException e) when (!cancellationToken.IsCancellationRequested)
                 {
@@ -208,10 +220,45 @@ namespace FFImageLoading.Extensions
 
 namespace FFImageLoading.Forms.Platform
 {
-    /// <summary>Not registered as a renderer: CachedImage elements get none in the stand-in.</summary>
-    public class CachedImageRenderer
+    /// <summary>Loads the element's URI image with the image service and raises the element's Success or Error, as the
+    /// library's renderer does; it draws nothing.</summary>
+    public class CachedImageRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<CachedImage, Android.Views.View>
     {
+        public CachedImageRenderer(Context context) : base(context) { }
+
         public static void Init(bool? enableFastRenderer) { }
+
+        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<CachedImage> e)
+        {
+            base.OnElementChanged(e);
+            LoadAsync(e.NewElement);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            if (e.PropertyName == CachedImage.SourceProperty.PropertyName)
+            {
+                LoadAsync(Element);
+            }
+        }
+
+        private static async void LoadAsync(CachedImage element)
+        {
+            if (element?.Source is Xamarin.Forms.UriImageSource source)
+            {
+                try
+                {
+                    await ImageService.Instance.LoadUrl(source.Uri.AbsoluteUri).AsBitmapDrawableAsync();
+                    Phone.Post(() => element.OnSuccess(new CachedImageEvents.SuccessEventArgs()));
+                }
+                catch (Exception e)
+                {
+                    Phone.Post(() => element.OnError(new CachedImageEvents.ErrorEventArgs(e)));
+                }
+            }
+        }
     }
 }
 

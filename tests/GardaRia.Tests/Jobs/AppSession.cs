@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using AndroidHost;
 using GardaRiaServer;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GardaRia.Tests.Jobs
 {
@@ -18,10 +19,18 @@ namespace GardaRia.Tests.Jobs
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "gardaria-test-" + Guid.NewGuid().ToString("N"));
 
         public AppSession(params string[] deviceSettings)
+            : this(Domain, deviceSettings)
+        {
+        }
+
+        /// <summary>
+        /// A phone whose settings point at another server ("host:port").
+        /// </summary>
+        public AppSession(string domain, string[] deviceSettings)
         {
             var assets = Directory.CreateDirectory(Path.Combine(_dir, "assets")).FullName;
             var settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "settings.json"));
-            File.WriteAllText(Path.Combine(assets, "settings.json"), settings.Replace("localhost:5080", Domain));
+            File.WriteAllText(Path.Combine(assets, "settings.json"), settings.Replace("localhost:5080", domain));
 
             Host = new PhoneHost(Path.Combine(_dir, "device"), assets);
 
@@ -34,6 +43,11 @@ namespace GardaRia.Tests.Jobs
         }
 
         public static string Domain => ServerDomain.Value;
+
+        /// <summary>
+        /// The server's state, once Domain has started it.
+        /// </summary>
+        public static Store Store { get; private set; }
 
         public PhoneHost Host { get; }
 
@@ -68,7 +82,8 @@ namespace GardaRia.Tests.Jobs
             var domain = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            ServerProgram.StartAsync("http://" + domain, Path.Combine(AppContext.BaseDirectory, "Jobs", "server-data.json"), "1.0").GetAwaiter().GetResult();
+            var server = ServerProgram.StartAsync("http://" + domain, Path.Combine(AppContext.BaseDirectory, "Jobs", "server-data.json"), "1.0").GetAwaiter().GetResult();
+            Store = server.Services.GetRequiredService<Store>();
             return domain;
         }
     }

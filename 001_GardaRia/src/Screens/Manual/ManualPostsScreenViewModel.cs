@@ -693,7 +693,7 @@ namespace GardaRia.Screens.Manual
 
         private void SetSelectedAccount(ManualNetworkAccountViewModel value)
         {
-            if (SelectedAccount == null)
+            if (SelectedAccount == null || value != null && SelectedAccount.NetworkId != value.NetworkId)
             {
                 SelectedAccount = value;
             }

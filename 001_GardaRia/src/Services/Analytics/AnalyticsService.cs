@@ -28,53 +28,46 @@ namespace GardaRia.Services.Analytics
             _analyticsAdapter.Log(AnalyticsEvents.AppOpen, parameters);
         }
 
-        /// <summary>
-        /// The parameter dictionary built here is never passed on; the adapter gets null, so the
-        /// login method is not recorded.
-        /// </summary>
         public void LoginManual()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "manual");
-            _analyticsAdapter.Log(AnalyticsEvents.Login,null);
+            _analyticsAdapter.Log(AnalyticsEvents.Login,parameters);
         }
         
         public void LoginFacebook()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "facebook");
-            _analyticsAdapter.Log(AnalyticsEvents.Login,null);
+            _analyticsAdapter.Log(AnalyticsEvents.Login,parameters);
         }
         
         public void LoginApple()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "apple");
-            _analyticsAdapter.Log(AnalyticsEvents.Login,null);
+            _analyticsAdapter.Log(AnalyticsEvents.Login,parameters);
         }
 
-        /// <summary>
-        /// As with logins, the method parameter is built but null is logged.
-        /// </summary>
         public void AccountCreatedManual()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "manual");
-            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,null);
+            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,parameters);
         }
 
         public void AccountCreatedFacebook()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "facebook");
-            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,null);
+            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,parameters);
         }
 
         public void AccountCreatedApple()
         {
             var parameters = new Dictionary<string, object>();
             parameters.Add("method", "apple");
-            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,null);
+            _analyticsAdapter.Log(AnalyticsEvents.AccountCreated,parameters);
         }
 
         public void Logout()

@@ -693,13 +693,14 @@ namespace GardaRia.Screens.Manual
 
         private void SetSelectedAccount(ManualNetworkAccountViewModel value)
         {
-            if (SelectedAccount == null || value != null && SelectedAccount.NetworkId != value.NetworkId)
+            if (SelectedAccount == null)
             {
                 SelectedAccount = value;
             }
             else
             {
                 _selectedAccount = value;
+                RaisePropertiesChanged(nameof(SelectedAccount), nameof(Title));
             }
         }
 

@@ -295,12 +295,10 @@ namespace Android.App
         public string Name { get; set; }
         public NotificationImportance Importance { get; set; }
         public string Description { get; set; }
-        public bool ShouldVibrate { get; private set; }
 
-        public void EnableVibration(bool vibration) => ShouldVibrate = vibration;
     }
 
-    /// <summary>Keeps the shown notifications (Phone.Notifications) and the channels.</summary>
+    /// <summary>Keeps the shown notifications (Phone.Notifications).</summary>
     public class NotificationManager : Java.Lang.Object
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
@@ -309,7 +307,7 @@ namespace Android.App
 
         public virtual void Notify(int id, Notification notification) => Notify(null, id, notification);
         public virtual void Cancel(int id) => Cancel(null, id);
-        public void CreateNotificationChannel(NotificationChannel channel) => Phone.Channels[channel.Id] = channel;
+        public void CreateNotificationChannel(NotificationChannel channel) { }
 
         /// <summary>From Android 13 on, this follows the POST_NOTIFICATIONS permission.</summary>
         public bool AreNotificationsEnabled() => !Phone.IsDenied(Manifest.Permission.PostNotifications);

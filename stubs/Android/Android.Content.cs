@@ -145,7 +145,6 @@ namespace Android.Content
         public virtual bool HasExtra(string name) => _extras?.ContainsKey(name) ?? false;
         public virtual string GetStringExtra(string name) => _extras?.GetString(name);
         public virtual Java.Lang.Object GetParcelableExtra(string name) => _extras?.GetParcelable(name);
-        public virtual IList<IParcelable> GetParcelableArrayListExtra(string name) => _extras?.GetParcelableArrayList(name);
 
         public virtual Intent SetClass(Context packageContext, Type type) => this.With(_ =>
         {

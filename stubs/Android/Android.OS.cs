@@ -1,6 +1,6 @@
 // Stands in for Mono.Android's Android.OS, Android.Runtime and Android.Util: Bundle keeps its values,
-// Build.VERSION.SdkInt is the level the phone plays, Handler posts to the stand-in's main-thread queue,
-// Environment points into the phone's data folder, Patterns.WebUrl really tests URLs.
+// Build.VERSION.SdkInt is the level the phone plays, Environment points into the phone's data folder,
+// Patterns.WebUrl really tests URLs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,6 @@ namespace Android.OS
         public Bundle(Bundle other) => _values = new Dictionary<string, object>(other._values);
 
         public bool ContainsKey(string key) => _values.ContainsKey(key);
-        public ICollection<string> KeySet() => _values.Keys.ToList();
 
         /// <summary>The value under the key: a string, int, bool, double, IParcelable or list of IParcelable.</summary>
         public object Get(string key) => _values.TryGetValue(key, out var value) ? value : null;
@@ -34,7 +33,6 @@ namespace Android.OS
         public void PutParcelableArrayList(string key, IList<IParcelable> value) => _values[key] = value?.ToList();
         public string GetString(string key) => Get(key) as string;
         public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
-        public IList<IParcelable> GetParcelableArrayList(string key) => Get(key) as IList<IParcelable>;
 
         public override string ToString() =>
             "Bundle[{" + string.Join(", ", _values.Select(p => p.Key + "=" + (p.Value is IEnumerable<IParcelable> list ? "[" + string.Join(", ", list) + "]" : p.Value ?? "null"))) + "}]";
@@ -56,25 +54,6 @@ namespace Android.OS
         public static string Manufacturer => "Google";
         public static string Model => "sdk_gphone64_x86_64";
         public static string Device => "emu64xa";
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-    }
-
-    /// <summary>Posts to the stand-in's main-thread queue, which the phone program runs.</summary>
-    public class Handler : Java.Lang.Object
-    {
-        public Handler(Looper looper) { }
-
-        public bool Post(Action action) => PostDelayed(action, 0);
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            MainThread.Post(action, TimeSpan.FromMilliseconds(delayMillis));
-            return true;
-        }
     }
 
     public class Environment : Java.Lang.Object

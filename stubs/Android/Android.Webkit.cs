@@ -396,13 +396,11 @@ namespace Android.Webkit
 
         public static CookieManager Instance { get; } = new CookieManager();
 
-        public virtual bool AcceptCookie() => _accept;
         public virtual void SetAcceptCookie(bool accept) => _accept = accept;
         public virtual void SetAcceptThirdPartyCookies(WebView webview, bool accept) { }
         public virtual void SetCookie(string url, string value) => SetCookie(url, value, null);
         public virtual void Flush() { }
         public virtual void RemoveAllCookies(IValueCallback callback) => Remove(c => true, callback);
-        public virtual void RemoveSessionCookies(IValueCallback callback) => Remove(c => c.Expires == null, callback);
 
         public virtual void SetCookie(string url, string value, IValueCallback callback)
         {

@@ -126,9 +126,7 @@ namespace AndroidX.Core.App
 
     public static class NotificationCompat
     {
-        public const int PriorityDefault = 0;
         public const int PriorityHigh = 1;
-        public const int DefaultAll = -1;
 
         public class Builder : Java.Lang.Object
         {
@@ -148,7 +146,6 @@ namespace AndroidX.Core.App
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetPriority(int priority) => this;
-            public Builder SetDefaults(int defaults) => this;
             public Notification Build() => _notification;
         }
 
@@ -216,12 +213,9 @@ namespace AndroidX.ExifInterface.Media
         public const string TagDatetime = "DateTime";
         public const string TagDatetimeOriginal = "DateTimeOriginal";
 
-        private readonly Dictionary<string, string> _attributes = new Dictionary<string, string>();
-
         public ExifInterface(Java.IO.FileDescriptor fileDescriptor) { }
 
-        public virtual string GetAttribute(string tag) => _attributes.TryGetValue(tag, out var value) ? value : null;
-        public virtual void SetAttribute(string tag, string value) => _attributes[tag] = value;
+        public virtual void SetAttribute(string tag, string value) { }
         public virtual void SaveAttributes() { }
     }
 }

@@ -118,8 +118,8 @@ namespace AndroidHost
                 case "swipe":
                     var (number, action) = Split(rest);
                     var swipeView = ScreenPrinter.Descendants(ShownPage).OfType<SwipeView>().ElementAtOrDefault(int.Parse(number) - 1);
-                    var swipeItem = swipeView?.LeftItems.Concat(swipeView.RightItems).OfType<SwipeItemView>().FirstOrDefault(i => ScreenPrinter.Descendants(i).OfType<Label>()
-                        .Any(l => Regex.Replace(l.FormattedText?.ToString() ?? l.Text ?? string.Empty, "\\s+", " ").IndexOf(action, StringComparison.OrdinalIgnoreCase) >= 0));
+                    var swipeItem = swipeView?.LeftItems.Concat(swipeView.RightItems).OfType<SwipeItemView>().FirstOrDefault(i => ScreenPrinter.Texts(i)
+                        .Any(t => Regex.Replace(t, "\\s+", " ").IndexOf(action, StringComparison.OrdinalIgnoreCase) >= 0));
                     Require(swipeItem != null, "no swipe action \"" + action + "\" on item " + number);
                     ((ISwipeItem)swipeItem).OnInvoked();
                     break;
@@ -244,6 +244,8 @@ namespace AndroidHost
                 Phone.Destroy(_activity);
             }
 
+            // Requests the app still waits on are answered here, so none reaches the next phone's logs.
+            Phone.RunUntil(() => Phone.RequestsInFlight == 0, TimeSpan.FromSeconds(10));
             Phone.RunPending();
             Console.SetOut(_console);
             _logcat.Dispose();

@@ -272,7 +272,7 @@ namespace AndroidHost
         private static IEnumerable<string> CellText(Cell cell) =>
             cell is TextCell textCell ? new[] { textCell.Text } : cell is ViewCell viewCell ? Texts(viewCell.View) : Enumerable.Empty<string>();
 
-        private static IEnumerable<string> Texts(Element element) =>
+        public static IEnumerable<string> Texts(Element element) =>
             Descendants(element).Select(e => e is Label l ? LabelText(l) : (e as Button)?.Text).Where(t => t != null);
 
         private static string LabelText(Label label) => label.Text ?? label.FormattedText?.ToString();

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
+using GardaRia.Adapters;
 using GardaRia.Models.API;
 using MetroLog;
 
@@ -21,14 +21,16 @@ namespace GardaRia.Networking
         private readonly IApiClient _apiClient;
         private readonly IApiRequestFactory _requestFactory;
         private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IErrorMessageFactory _errorMessageFactory;
 
         public event EventHandler<ResourceUploadingOperationArgs> Uploading;
 
-        public ResourceUploaderService(IApiClient apiClient, IApiRequestFactory requestFactory, IHttpClientFactory httpClientFactory)
+        public ResourceUploaderService(IApiClient apiClient, IApiRequestFactory requestFactory, IHttpClientFactory httpClientFactory, IErrorMessageFactory errorMessageFactory)
         {
             _apiClient = apiClient;
             _requestFactory = requestFactory;
             _httpClientFactory = httpClientFactory;
+            _errorMessageFactory = errorMessageFactory;
         }
 
         public async Task<ApiClientResponse<string, ApiExplainedError>> UploadAsync(Stream resource, string mimeType, CancellationToken cancellationToken = default)
@@ -48,9 +50,7 @@ namespace GardaRia.Networking
                 new UploadInitializationRequestModel { ContentType = mimeType, Size = size }, cancellationToken);
             if (!initialization.IsOk || initialization.Data.HasErrors || string.IsNullOrEmpty(initialization.Data.UploadUrl))
             {
-                var serverErrors = initialization.Data?.Errors ?? initialization.Data?.Inputs?.SelectMany(i => i.Errors).ToArray();
-                return Fail(initialization.Error ?? ApiError.Unknown,
-                    serverErrors?.Length > 0 ? string.Join(". ", serverErrors) : "Cannot start the upload. Please try again.");
+                return Fail(initialization.Error ?? ApiError.Unknown, _errorMessageFactory.GetErrorMessage(initialization));
             }
 
             var uploadUri = new Uri(initialization.Data.UploadUrl);

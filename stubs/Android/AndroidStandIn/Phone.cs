@@ -31,12 +31,10 @@ namespace AndroidStandIn
         private static int _requestsInFlight;
 
         internal static readonly List<PostedNotification> NotificationList = new List<PostedNotification>();
-        internal static readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
         internal static readonly List<string> ToastList = new List<string>();
         internal static readonly List<Dialog> DialogList = new List<Dialog>();
         internal static readonly List<ShortcutInfo> ShortcutList = new List<ShortcutInfo>();
         internal static readonly List<(string Name, Bundle Parameters)> AnalyticsList = new List<(string, Bundle)>();
-        internal static readonly HashSet<string> PushTopicSet = new HashSet<string>();
 
         // ----- The device, set up before the app starts -----
 
@@ -254,19 +252,12 @@ namespace AndroidStandIn
             }
         }
 
-        public static void SendActivityResult(Activity activity, int requestCode, Result result, Intent data = null)
-        {
-            MainThread.Attach();
-            activity.OnActivityResult(requestCode, result, data);
-        }
-
         // ----- What the app did -----
 
         /// <summary>Every intent the app started; none was carried out.</summary>
         public static IReadOnlyList<StartedActivity> StartedActivities => Locked(StartedList, l => l.ToList());
 
         public static IReadOnlyList<PostedNotification> Notifications => Locked(NotificationList, l => l.ToList());
-        public static IReadOnlyList<NotificationChannel> NotificationChannels => Channels.Values.ToList();
         public static IReadOnlyList<string> Toasts => Locked(ToastList, l => l.ToList());
 
         public static IReadOnlyList<ShortcutInfo> Shortcuts => ShortcutList.ToList();
@@ -285,7 +276,6 @@ namespace AndroidStandIn
 
         public static IReadOnlyList<string> CrashlyticsLog => Locked(CrashlyticsLines, l => l.ToList());
 
-        public static IReadOnlyCollection<string> PushTopics => Locked(PushTopicSet, l => l.ToList());
 
         /// <summary>Back to a new phone with the default settings: no activities, queued work, records, notifications,
         /// dialogs, shortcuts, cookies, files' MediaStore rows or purchases. Xamarin.Forms' own state stays.</summary>
@@ -318,8 +308,6 @@ namespace AndroidStandIn
             StringResources.Clear();
             DialogList.Clear();
             ShortcutList.Clear();
-            Channels.Clear();
-            Locked(PushTopicSet, t => t.Clear());
             Android.Webkit.CookieManager.Instance.RemoveAllCookies(null);
             MediaTable.Clear();
             PendingIntent.CancelAll();
@@ -400,8 +388,6 @@ namespace AndroidStandIn
 
         /// <summary>As FCM does, on a worker thread.</summary>
         public static Task DeliverPush(FirebaseMessagingService service, RemoteMessage message) => Task.Run(() => service.OnMessageReceived(message));
-
-        public static Task DeliverNewToken(FirebaseMessagingService service, string token) => Task.Run(() => service.OnNewToken(PushToken = token));
 
         /// <summary>A content:// URI for the file, as another app shares one.</summary>
         public static Android.Net.Uri ShareFile(string path)

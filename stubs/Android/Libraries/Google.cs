@@ -61,19 +61,8 @@ namespace Firebase.Messaging
         /// <summary>Completes with Phone.PushToken (a Java.Lang.String).</summary>
         public Android.Gms.Tasks.Task GetToken() => new Android.Gms.Tasks.Task(new Java.Lang.String(Phone.PushToken));
 
-        /// <summary>Drops the token; the phone then has a new one.</summary>
-        public Android.Gms.Tasks.Task DeleteToken() => new Android.Gms.Tasks.Task(new Java.Lang.String(Phone.PushToken = Phone.NewPushToken()));
-
-        public Android.Gms.Tasks.Task SubscribeToTopic(string topic) => Topic(() => Phone.PushTopicSet.Add(topic));
-        public Android.Gms.Tasks.Task UnsubscribeFromTopic(string topic) => Topic(() => Phone.PushTopicSet.Remove(topic));
-
-        private static Android.Gms.Tasks.Task Topic(Func<bool> change)
-        {
-            lock (Phone.PushTopicSet)
-            {
-                return new Android.Gms.Tasks.Task(new Java.Lang.Boolean(change()));
-            }
-        }
+        public Android.Gms.Tasks.Task SubscribeToTopic(string topic) => new Android.Gms.Tasks.Task(new Java.Lang.Boolean(true));
+        public Android.Gms.Tasks.Task UnsubscribeFromTopic(string topic) => new Android.Gms.Tasks.Task(new Java.Lang.Boolean(true));
     }
 
     public class FirebaseMessagingService : Service
@@ -141,8 +130,6 @@ namespace Android.Gms.Tasks
     {
         internal Task(Java.Lang.Object result) => Result = result;
 
-        public bool IsComplete => true;
-        public bool IsSuccessful => true;
         public Java.Lang.Object Result { get; }
 
         public TaskAwaiter<Java.Lang.Object> GetAwaiter() => System.Threading.Tasks.Task.FromResult(Result).GetAwaiter();
@@ -180,12 +167,6 @@ namespace Android.BillingClient.Api
     public interface IPurchasesUpdatedListener
     {
         void OnPurchasesUpdated(BillingResult result, IList<Purchase> purchases);
-    }
-
-    public interface IBillingClientStateListener
-    {
-        void OnBillingSetupFinished(BillingResult result);
-        void OnBillingServiceDisconnected();
     }
 
     /// <summary>Reads Play Billing's JSON, whose fields the derived classes name.</summary>
@@ -312,14 +293,6 @@ namespace Android.BillingClient.Api
 
         public static Builder NewBuilder(Context context) => new Builder();
 
-        public void EndConnection() => IsReady = false;
-
-        public void StartConnection(IBillingClientStateListener listener)
-        {
-            IsReady = true;
-            MainThread.Post(() => listener.OnBillingSetupFinished(new BillingResult(BillingResponseCode.Ok)));
-        }
-
         public Tasks.Task<BillingResult> StartConnectionAsync(Action onDisconnected = null)
         {
             IsReady = Phone.BillingAvailable;
@@ -365,7 +338,6 @@ namespace Android.BillingClient.Api
 
         public static class SkuType
         {
-            public const string Inapp = "inapp";
             public const string Subs = "subs";
         }
 

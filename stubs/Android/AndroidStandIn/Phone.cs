@@ -267,7 +267,8 @@ namespace AndroidStandIn
         /// <summary>The count on the app's launcher icon (ShortcutBadger); 0 shows none.</summary>
         public static int BadgeCount { get; internal set; }
 
-        /// <summary>The app's HTTP requests (ModernHttpClient) sent and not yet answered; a NetworkDelay is not counted.</summary>
+        /// <summary>The app's HTTP requests (ModernHttpClient) sent and not yet answered, each until a moment after its
+        /// whole answer has come; a NetworkDelay is not counted.</summary>
         public static int RequestsInFlight => _requestsInFlight;
 
         public static IReadOnlyList<(string Name, Bundle Parameters)> AnalyticsEvents => Locked(AnalyticsList, l => l.ToList());

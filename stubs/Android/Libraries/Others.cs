@@ -134,11 +134,14 @@ namespace ModernHttpClient
 
                     try
                     {
-                        return await base.SendAsync(request, timeout.Token);
+                        var response = await base.SendAsync(request, timeout.Token);
+                        await response.Content.LoadIntoBufferAsync();
+                        return response;
                     }
                     finally
                     {
-                        Phone.CountRequest(-1);
+                        // Counted a moment longer, until the answer has reached the app's code.
+                        _ = Task.Delay(200).ContinueWith(_ => Phone.CountRequest(-1));
                     }
                 }
                 catch (OperationCanceledException e) when (!cancellationToken.IsCancellationRequested)

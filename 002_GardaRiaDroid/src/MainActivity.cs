@@ -22,6 +22,7 @@ using MetroLog;
 using Xamarin.Facebook;
 using Xamarin.Facebook.Login;
 using GardaRia.Services;
+using GardaRia.Services.Configurations;
 using GardaRia.Adapters;
 using GardaRia.Droid.Adapters.IAP;
 using GardaRia.Models;
@@ -70,6 +71,7 @@ namespace GardaRia.Droid
 		IPermissions Permissions => App.Container.Resolve<IPermissions>();
 		ISystemSharingAdapter SystemSharingAdapter => App.Container.Resolve<ISystemSharingAdapter>();
 		PushNotificationAdapter PushNotificationAdapter => (PushNotificationAdapter)App.Container.Resolve<IPushNotificationAdapter>();
+		IConfigurationProvider ConfigurationProvider => App.Container.Resolve<IConfigurationProvider>();
 		public ICallbackManager CallbackManager => _callbackManager;
 
 		protected override void OnCreate(Bundle savedInstanceState)
@@ -356,8 +358,12 @@ namespace GardaRia.Droid
 			if (intent.HasExtra("network"))
 				networkValue = intent.Extras.GetString("network");
 
-			if (intent.HasExtra("openUrl"))
+			if (intent.HasExtra("openUrl") && IsWebDomainUrl(intent.Extras.GetString("openUrl"), out _))
 				openUrlValue = intent.Extras.GetString("openUrl");
+
+			// Extras that hold none of the launch keys are no launch options
+			if (openKeyValue == null && networkValue == null && openUrlValue == null)
+				return null;
 
 			var launchOptions = new Dictionary<string, string>();
 			launchOptions.Add("open", openKeyValue);
@@ -440,14 +446,25 @@ namespace GardaRia.Droid
                 && intent.HasExtra("openUrl"))
             {
                 var url = intent.GetStringExtra("openUrl");
-                if(url != null)
+                if(IsWebDomainUrl(url, out var uri))
                 {
-                    ScreenNavigatorService.NavigateAsync<GardaRiaPage, Uri>(new Uri(url));
+                    ScreenNavigatorService.NavigateAsync<GardaRiaPage, Uri>(uri);
                 }
                 return true;
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Any app can send an intent to this activity, so only an absolute web URL on the web
+        /// app's own domain is opened in the app's page.
+        /// </summary>
+        bool IsWebDomainUrl(string url, out Uri uri)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out uri)
+                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                && string.Equals(uri.Authority, ConfigurationProvider.WebDomain, StringComparison.OrdinalIgnoreCase);
         }
 	}
 }

@@ -209,6 +209,8 @@ namespace Android.Media
 
         /// <summary>Videos are not decoded: an existing source gives a 1x1 grey frame.</summary>
         public virtual Graphics.Bitmap FrameAtTime => _path == null ? null : Graphics.Bitmap.Placeholder();
+
+        public virtual void Release() => _path = null;
     }
 
     public enum RingtoneType
@@ -226,7 +228,8 @@ namespace AndroidStandIn
 {
     /// <summary>MediaStore's image and video rows on the one external volume ("external" and "external_primary"
     /// name the same). A row's file is its "_data" column; a row inserted without one gets a file at
-    /// {external storage}/{relative_path}/{_display_name}. Collection queries leave out pending rows.</summary>
+    /// {external storage}/{relative_path}/{_display_name}; relative_path is kept with a trailing slash, as MediaStore
+    /// keeps it. Collection queries leave out pending rows.</summary>
     internal static class MediaTable
     {
         private static readonly List<Dictionary<string, object>> Rows = new List<Dictionary<string, object>>();
@@ -257,7 +260,7 @@ namespace AndroidStandIn
                 var path = values.TryGetValue("_data", out var d) ? Path.GetFullPath(d.ToString()) : Path.Combine(Phone.ExternalStorageDir, folder, name);
                 row["_data"] = path;
                 row["_display_name"] = Path.GetFileName(path);
-                row["relative_path"] = folder;
+                row["relative_path"] = folder.TrimEnd('/') + "/";
                 row["mime_type"] = mime ?? MimeOf(path);
                 row["is_pending"] = values.TryGetValue("is_pending", out var p) ? p : 0L;
                 row["date_added"] = values.TryGetValue("date_added", out var a) ? a : DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -173,6 +173,7 @@ namespace Java.Util
     {
         internal CultureInfo Culture { get; private set; }
         public static Locale Default { get; set; } = new Locale { Culture = CultureInfo.CurrentCulture };
+        public static Locale Us { get; } = new Locale { Culture = CultureInfo.InvariantCulture };
     }
 
     public class TimeZone : Java.Lang.Object

@@ -150,8 +150,8 @@ namespace GardaRia.Networking
         }
 
         /// <summary>
-        /// Handles mailto: through the system sharing adapter; its subject and body stay escaped,
-        /// as the adapter puts them back into a mailto URI as given. Command URLs and other schemes
+        /// Handles mailto: through the system sharing adapter; its subject and body are unescaped,
+        /// as the adapter escapes them back into a mailto URI. Command URLs and other schemes
         /// are not handled here.
         /// </summary>
         public async Task<bool> ProcessTechnicalUrlAsync(string url)
@@ -164,7 +164,7 @@ namespace GardaRia.Networking
             var parameters = url.ParseUrlParameters();
             var address = url.Substring(MailtoPrefix.Length).Split('?')[0];
             return await _systemSharingAdapter.ShareEmailAsync(Uri.UnescapeDataString(address),
-                parameters.GetValueOrDefault("subject"), parameters.GetValueOrDefault("body"));
+                Uri.UnescapeDataString(parameters.GetValueOrDefault("subject") ?? string.Empty), Uri.UnescapeDataString(parameters.GetValueOrDefault("body") ?? string.Empty));
         }
 
         public bool IsTechnicalUrl(string url)

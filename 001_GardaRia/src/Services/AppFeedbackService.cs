@@ -45,8 +45,8 @@ namespace GardaRia.Services
         }
 
         /// <summary>
-        /// The body carries the support ID shown in error dialogs; subject and body are escaped
-        /// because the sharing adapter puts them into the mailto URI as given.
+        /// The body carries the support ID shown in error dialogs; the sharing adapter escapes
+        /// subject and body into the mailto URI.
         /// </summary>
         public Task<bool> SendSupportEmail()
         {
@@ -54,7 +54,7 @@ namespace GardaRia.Services
 
             var body = $"App version: {_appInfoAdapter.Version} ({_appInfoAdapter.VersionCode})\nSupport ID: {_settingsAdapter.SessionCode}\n\n";
             return _systemSharingAdapter.ShareEmailAsync(_configProvider.SupportEmail,
-                Uri.EscapeDataString("GardaRia Support"), Uri.EscapeDataString(body));
+                "GardaRia Support", body);
         }
 
         public void DoNotAskForReviewNextTime() => _skipNextReview = true;

@@ -122,10 +122,10 @@ namespace GardaRia.Droid.Models
                     return Task.FromResult<byte[]>(null);
                 }
 
+                //Read video metadata
+                var metadata = new MediaMetadataRetriever();
                 try
                 {
-                    //Read video metadata
-                    var metadata = new MediaMetadataRetriever();
                     // Uses the application context, which stays valid even if the activity is
                     // gone.
                     metadata.SetDataSource(Android.App.Application.Context, _imageUri);
@@ -152,6 +152,10 @@ namespace GardaRia.Droid.Models
                     Logger.Error("Cannot get the video thumbnail", ex);
                     return Task.FromResult<byte[]>(null);
                 }
+                finally
+                {
+                    metadata.Release();
+                }
             });
         }
 
@@ -163,7 +167,7 @@ namespace GardaRia.Droid.Models
         {
             try
             {
-                var returnCursor = Context.ContentResolver.Query(_imageUri, null, null, null, null);
+                using var returnCursor = Context.ContentResolver.Query(_imageUri, null, null, null, null);
 
                 const string openableColumnsSize = "_size";
 

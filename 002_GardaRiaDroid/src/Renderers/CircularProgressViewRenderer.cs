@@ -135,6 +135,10 @@ namespace GardaRia.Droid.Renderers
                 return;
             }
 
+            // An earlier animator still running is cancelled, so only the latest one writes
+            // the progress.
+            _lastAnimator?.Cancel();
+
             var start = Control.Progress;
             var end = (int)(Element.Progress * 100);
             
@@ -144,7 +148,7 @@ namespace GardaRia.Droid.Renderers
             animator.SetInterpolator(new DecelerateInterpolator());
             animator.Start();
             
-            // Only the latest animator is kept, and it is the one cancelled on dispose.
+            // Only the latest animator is kept; it is cancelled by the next one or on dispose.
             _lastAnimator = animator;
         }
     }

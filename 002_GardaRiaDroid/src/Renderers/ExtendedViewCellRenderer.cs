@@ -23,10 +23,14 @@ namespace GardaRia.Droid.Renderers
             }
 
             // Cells that are not clickable get a transparent white background in place of the
-            // default tap highlight.
+            // default tap highlight; a recycled row shown for a clickable cell gets it back.
             if (!extendedItem.IsClickable)
             {
                 view.SetBackgroundResource(Resource.Color.ColorWhiteTransparent);
+            }
+            else
+            {
+                view.SetBackgroundResource(0);
             }
             
             return view;

@@ -14,8 +14,7 @@ namespace GardaRia.Droid.Sharing
 
         public void CopyToClipboard(string text)
         {
-            // Uses Activity directly, not Context, so this needs a current activity.
-            var clipboard = Activity.GetSystemService(Context.ClipboardService) as ClipboardManager;
+            var clipboard = Context.GetSystemService(Context.ClipboardService) as ClipboardManager;
 
             if (clipboard != null)
             {

@@ -128,8 +128,7 @@ namespace GardaRia.Tests.Jobs
                 }
 
                 Assert.DoesNotContain("market://", app.Do("restart open=Home"));
-                app.Do("pause");
-                Assert.Contains("started: Intent { act=android.intent.action.VIEW dat=market://details?id=com.gardaria", app.Do("resume"));
+                Assert.Contains("started: Intent { act=android.intent.action.VIEW dat=market://details?id=com.gardaria", app.Do("restart other=1"));
             }
         }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AndroidStandIn;
+using Firebase.Messaging;
+using GardaRia.Droid.Adapters.Firebase.Messaging;
 using Xunit;
 
 namespace GardaRia.Tests.Jobs
@@ -77,6 +80,13 @@ namespace GardaRia.Tests.Jobs
                 Assert.Contains("notification: Due | G face is due", app.Do($"push title=Due body=\"G face is due\" open=ManualPosts network={Face}"));
 
                 Assert.StartsWith("== ManualPostsScreen \"Scheduled Facebook Posts\"", app.Do("notification Due"));
+
+                foreach (var network in new[] { Face, "60000000-0000-0000-0000-000000000003" })
+                {
+                    Phone.DeliverPush(new AppFirebaseMessagingService(), new RemoteMessage(new Dictionary<string, string> { ["open"] = "ManualPosts", ["network"] = network },
+                        new RemoteMessage.Notification("Posts", network))).Wait();
+                }
+                Assert.StartsWith("== ManualPostsScreen \"Scheduled Instagram Posts\"", app.Do("notification"));
             }
         }
 

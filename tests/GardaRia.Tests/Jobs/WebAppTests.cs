@@ -32,7 +32,7 @@ namespace GardaRia.Tests.Jobs
                 Assert.Equal(4, Phone.Shortcuts.Count);
 
                 var offDomain = AppSession.Domain.Replace("localhost", "127.0.0.1");
-                Assert.Contains("button: Go back to GardaRia", app.Do($"open openUrl=http://{offDomain}/TrialInfo"));
+                Assert.Contains("button: Go back to GardaRia", app.Do($"link http://{offDomain}/TrialInfo"));
                 Assert.DoesNotContain("Go back to GardaRia", app.Do("tap Go back to GardaRia"));
                 Assert.Contains($"web: http://{AppSession.Domain}/ ", app.Screen);
             }
@@ -104,11 +104,15 @@ namespace GardaRia.Tests.Jobs
                 var web = "http://" + AppSession.Domain;
                 app.SignIn("f_user", "f_pass1");
                 Assert.Contains($"web: {web}/Help ", app.Do($"open openUrl={web}/Help"));
+                var offDomain = "http://" + AppSession.Domain.Replace("localhost", "127.0.0.1");
+                Assert.Contains($"web: {web}/Help ", app.Do($"open openUrl={offDomain}/TrialInfo"));
+                Assert.Contains($"web: {web}/Help ", app.Do("open openUrl=Help"));
                 Assert.Contains($"dat={web}/TrialInfo", app.Do("link Trial information in the browser"));
                 Assert.Contains("label: F Instagram", app.Do("open open=manualposts network=" + Network));
                 app.Do("back");
                 Assert.Contains($"dat={web}/Terms", app.Do($"open openBrowser={web}/Terms"));
                 Assert.Contains($"web: {web}/Library ", app.Do($"restart openUrl={web}/Library"));
+                Assert.Contains($"web: {web}/ ", app.Do($"restart openUrl={offDomain}/Library"));
                 Assert.Contains("[GardaRiaPage > ManualPostsScreen]", app.Do("restart open=ManualPosts network=" + Network));
             }
         }

@@ -81,12 +81,13 @@ namespace GardaRia.Droid.Adapters.Sharing
 				var result = new List<PlatformLocalImagePath>();
                 // Files are processed in reverse so that the first input gets the newest timestamp
                 // and shows up first in galleries sorted by date.
+                long lastTimeMillis = 0;
                 foreach (var fileName in fileNames.Reverse())
                 {
                     // The current time in milliseconds is both the target file name and the
-                    // DateTaken value, so two files handled in the same millisecond share a name
-                    // and the second overwrites the first.
-                    var timeMillis = Java.Lang.JavaSystem.CurrentTimeMillis();
+                    // DateTaken value; a file handled in the same millisecond as the one before
+                    // takes the next millisecond, so no two files share a name.
+                    var timeMillis = lastTimeMillis = Math.Max(Java.Lang.JavaSystem.CurrentTimeMillis(), lastTimeMillis + 1);
 
                     var sourceFile = new Java.IO.File(fileName.Original);
                     var targetFile = new Java.IO.File(targetPath, $"{timeMillis}{System.IO.Path.GetExtension(fileName.Original)}");

@@ -28,12 +28,12 @@ namespace GardaRia.Droid.Adapters.Sharing
 		private Context AppContext => Android.App.Application.Context;
 
 		/// <summary>
-		/// Relative paths must match those stored in MediaStore exactly, because deletion filters
-		/// on equal strings.
+		/// Relative paths must match those stored in MediaStore exactly, trailing slash included,
+		/// because deletion filters on equal strings.
 		/// </summary>
-		string GardaRiaImagesAlbumPath => (Android.OS.Environment.DirectoryPictures ?? "Pictures") + "/GardaRia";
+		string GardaRiaImagesAlbumPath => (Android.OS.Environment.DirectoryPictures ?? "Pictures") + "/GardaRia/";
 
-		string GardaRiaVideosAlbumPath => (Android.OS.Environment.DirectoryMovies ?? "Movies") + "/GardaRia";
+		string GardaRiaVideosAlbumPath => (Android.OS.Environment.DirectoryMovies ?? "Movies") + "/GardaRia/";
 
 		public MediaStoreAdapter(IUniformTypeAdapter uniformTypeAdapter)
 		{
@@ -153,20 +153,20 @@ namespace GardaRia.Droid.Adapters.Sharing
 
         private string GetDateEpochEXIF(long epochTimeMillis)
 		{
-			/* EXIF uses this date format, we use local timezone */
+			/* EXIF uses this date format with ASCII digits, we use local timezone */
 			try
 			{
                 string dateFormatBin = "yyyy:MM:dd HH:mm:ss";
                 var date = new Java.Util.Date(epochTimeMillis);
                 var tz = Java.Util.TimeZone.Default;
-                Java.Text.DateFormat formatter = new Java.Text.SimpleDateFormat(dateFormatBin);
+                Java.Text.DateFormat formatter = new Java.Text.SimpleDateFormat(dateFormatBin, Java.Util.Locale.Us);
                 formatter.TimeZone = tz;
                 return formatter.Format(date);
             }
 			catch (Java.Lang.Throwable)
 			{
                 // On a formatting error, the current time is used instead of the requested one.
-                return new Java.Text.SimpleDateFormat("yyyy:MM:dd HH:mm:ss", Java.Util.Locale.Default).Format(Java.Util.Calendar.Instance.Time);
+                return new Java.Text.SimpleDateFormat("yyyy:MM:dd HH:mm:ss", Java.Util.Locale.Us).Format(Java.Util.Calendar.Instance.Time);
 			}
         }
 

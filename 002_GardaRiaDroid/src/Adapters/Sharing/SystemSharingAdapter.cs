@@ -51,9 +51,8 @@ namespace GardaRia.Droid.Adapters.Sharing
             bool success = false;
             try
             {
-                // Subject and body are inserted into the mailto URI exactly as given, with no
-                // escaping, so characters such as '&' or '?' in them change how the URI is read.
-                var emailMessenger = Android.Net.Uri.Parse(string.Format("mailto:{0}?subject={1}&body={2}", to, subject, body));
+                // Subject and body are escaped, so characters such as '&' or '?' in them stay text.
+                var emailMessenger = Android.Net.Uri.Parse(string.Format("mailto:{0}?subject={1}&body={2}", to, System.Uri.EscapeDataString(subject ?? string.Empty), System.Uri.EscapeDataString(body ?? string.Empty)));
                 ShareIntentBuilder
                     .WithActivity(Activity)
                     .WithData(emailMessenger)

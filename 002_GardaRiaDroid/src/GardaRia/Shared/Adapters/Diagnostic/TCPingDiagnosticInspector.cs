@@ -27,7 +27,7 @@ namespace GardaRia.Shared.Adapters.Diagnostic
             try
             {
                 // IPv4 only, so a host reachable only over IPv6 fails this check.
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socket.Blocking = true;
                 // Blocking connect to port 80 with no timeout, honouring neither a timeout nor the
                 // cancellation token.

@@ -21,8 +21,9 @@ namespace GardaRia.Logging
                 // is written, for the life of this instance.
                 _logAllLevels = _logAllLevels || entry.Level >= LogLevel.Error;
                 // Before that, only entries between LogLevelMin and LogLevelMax, both inclusive,
-                // are written.
+                // are written; a target without a configuration has no bounds.
                 return _logAllLevels
+                    || target.ConfigProvider == null
                     || (entry.Level >= target.ConfigProvider.LogLevelMin
                     && entry.Level <= target.ConfigProvider.LogLevelMax);
             }

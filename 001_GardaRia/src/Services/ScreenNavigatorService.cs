@@ -235,8 +235,8 @@ namespace GardaRia.Services
             // top of the new main screen.
             if (!result)
             {
-                // new Uri throws UriFormatException for a relative or malformed "openUrl" value.
-                ShowMainScreen(urlOptionValue == null ? null : new Uri(urlOptionValue));
+                // A relative or malformed "openUrl" value opens the main screen's start page.
+                ShowMainScreen(Uri.TryCreate(urlOptionValue, UriKind.Absolute, out var launchUri) ? launchUri : null);
 
                 if (PushPermissionScreenAllowed)
                 {
@@ -410,7 +410,7 @@ namespace GardaRia.Services
                 if (MainPage is NavigationPage)
                     CurrentPage.Navigation.PushAsync(new AppErrorScreen(mode));
                 else
-                    CurrentPage = new AppErrorScreen(ErrorScreenMode.AppIsOutdated);
+                    CurrentPage = new AppErrorScreen(mode);
                 return true;
             }
 

@@ -87,6 +87,7 @@ namespace GardaRia.Tests.Jobs
                         new RemoteMessage.Notification("Posts", network))).Wait();
                 }
                 Assert.StartsWith("== ManualPostsScreen \"Scheduled Instagram Posts\"", app.Do("notification"));
+                Assert.DoesNotContain("G face", app.Screen);
             }
         }
 

@@ -24,7 +24,7 @@ namespace GardaRia.Adapters.Diagnostic
             _random.NextBytes(_seedBuffer);
         }
 
-        public byte[] GenerateBufferFromSeed() => GenerateBufferFromSeed(ByteBufferSize);
+        public byte[] GenerateBufferFromSeed() => GenerateBufferFromSeed(_seedBuffer.Length);
 
         /// <summary>
         /// Returns the seed rotated left by a random offset, such as size 4, offset 1: [a,b,c,d]

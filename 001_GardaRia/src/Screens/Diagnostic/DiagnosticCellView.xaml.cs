@@ -19,11 +19,14 @@ namespace GardaRia.Screens.Diagnostic {
                 ViewModel.PropertyChanged -= Handle_ViewModel_PropertyChanged;
             }
 
-            // BindingContext must be a DiagnosticItemViewModel; null or any other type fails here.
+            // BindingContext must be a DiagnosticItemViewModel, or null for a detached cell; any
+            // other type fails here.
             ViewModel = (DiagnosticItemViewModel)BindingContext;
-            ViewModel.PropertyChanged += Handle_ViewModel_PropertyChanged;
+            if (ViewModel != null) {
+                ViewModel.PropertyChanged += Handle_ViewModel_PropertyChanged;
 
-            UpdateStatus();
+                UpdateStatus();
+            }
             base.OnBindingContextChanged();
         }
 

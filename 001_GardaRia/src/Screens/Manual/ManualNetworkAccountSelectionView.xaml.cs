@@ -102,14 +102,15 @@ namespace GardaRia.Screens.Manual
                     // Stopping any running slide keeps two LayoutTo animations from fighting over
                     // the same view on quick repeated taps.
                     stackLayoutSelectedAccount.AbortAnimation("LayoutTo");
-                    await stackLayoutSelectedAccount.LayoutTo(SelectedAccountRectHide, AnimationDuration, Easing.Linear);
                     // The layer is hidden only after the slide-out finishes, so it stays visible
-                    // while it moves.
-                    stackLayoutSelectedAccount.IsVisible = false;
+                    // while it moves; a slide-out stopped by a slide-in leaves it shown.
+                    if (!await stackLayoutSelectedAccount.LayoutTo(SelectedAccountRectHide, AnimationDuration, Easing.Linear))
+                        stackLayoutSelectedAccount.IsVisible = false;
                 });
             }
 
-            if (!manualNetworksAccountsScrollView.IsVisible)
+            // A list still sliding out is visible, yet it is brought back too.
+            if (!manualNetworksAccountsScrollView.IsVisible || manualNetworksAccountsScrollView.AnimationIsRunning("LayoutTo"))
             {
                 manualNetworksAccountsScrollView.AbortAnimation("LayoutTo");
                 // The list is placed off-screen before it becomes visible, so it never appears at
@@ -179,12 +180,13 @@ namespace GardaRia.Screens.Manual
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     view.manualNetworksAccountsScrollView.AbortAnimation("LayoutTo");
-                    await view.manualNetworksAccountsScrollView.LayoutTo(view.AccoutSelectionRectHide, AnimationDuration, Easing.Linear);
-                    view.manualNetworksAccountsScrollView.IsVisible = false;
+                    if (!await view.manualNetworksAccountsScrollView.LayoutTo(view.AccoutSelectionRectHide, AnimationDuration, Easing.Linear))
+                        view.manualNetworksAccountsScrollView.IsVisible = false;
                 });
             }
 
-            if (!view.stackLayoutSelectedAccount.IsVisible)
+            // A selected account still sliding out is visible, yet it is brought back too.
+            if (!view.stackLayoutSelectedAccount.IsVisible || view.stackLayoutSelectedAccount.AnimationIsRunning("LayoutTo"))
             {
                 // if oldValue is null the selection is being restored from defaults and doesn't require animation.
                 if (oldValue == null)

@@ -52,8 +52,8 @@ namespace GardaRia.Screens.Manual
                 ItemSizingStrategy = ItemSizingStrategy.MeasureAllItems,
             };
 
-            // ItemsSource follows the Accounts path on this view's BindingContext.
-            _accountSelection.SetBinding(CollectionView.ItemsSourceProperty, nameof(Accounts));
+            // ItemsSource follows this view's own Accounts property.
+            _accountSelection.SetBinding(CollectionView.ItemsSourceProperty, new Binding(nameof(Accounts), source: this));
 
             Grid.SetColumn(_accountSelection, 1);// Dirty way to center the gridview
 

@@ -745,7 +745,7 @@ namespace GardaRia.Screens.Manual
             _logger.Debug($"NetworkId {networkId} was requested from outside");
             if (networkId != Guid.Empty)
             {
-                RefreshData(_cachedManualPostsData, false, networkId);
+                RefreshData(_cachedManualPostsData, true, networkId);
             }
         }
 

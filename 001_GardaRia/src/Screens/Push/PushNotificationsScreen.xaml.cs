@@ -43,9 +43,11 @@ namespace GardaRia.Screens.Push
         {
             if (width > 0 && height > 0) {
                 // Layout passes repeat with the same size; skipping them applies the tweaks below
-                // only once per size.
-                if (width == _lastWidth && height == _lastHeight)
+                // only once per size, while the page is still laid out.
+                if (width == _lastWidth && height == _lastHeight) {
+                    base.OnSizeAllocated(width, height);
                     return;
+                }
 
                 _lastWidth = width;
                 _lastHeight = height;

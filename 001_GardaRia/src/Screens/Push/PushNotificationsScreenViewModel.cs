@@ -5,6 +5,7 @@ using Acr.UserDialogs;
 using GardaRia.Adapters;
 using GardaRia.Networking;
 using GardaRia.Services;
+using MetroLog;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -12,6 +13,7 @@ namespace GardaRia.Screens.Push
 {
     public class PushNotificationsScreenViewModel : ViewModelBase
     {
+        private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<PushNotificationsScreenViewModel>();
         private readonly IScreenNavigatorService _screenNavigatorService;
         private readonly IPushNotificationAdapter _pushNotificationAdapter;
         private readonly IApiClient _apiClient;
@@ -56,11 +58,22 @@ namespace GardaRia.Screens.Push
             if (PermissionStatus == PermissionStatus.Granted)
             {
                 IsBusy = true;
-                await _pushNotificationAdapter.SubscribeAsync();
-                await _apiClient.RegisterPushAsync();
-                IsBusy = false;
+                try
+                {
+                    await _pushNotificationAdapter.SubscribeAsync();
+                    await _apiClient.RegisterPushAsync();
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("Cannot enable push notifications", ex);
+                    return;
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
                 // Set only after both subscription and server registration complete, so a throw
-                // from either leaves it unset.
+                // from either leaves it unset and the screen open.
                 _settingsAdapter.UserAskedForPushPermissions = true;
 
                 await _screenNavigatorService.CloseAsync(this);

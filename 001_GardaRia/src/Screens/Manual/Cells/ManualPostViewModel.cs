@@ -448,6 +448,7 @@ namespace GardaRia.Screens.Manual.Cells
             item.FormattedCaption = FormattedCaption;
             item.Url = Url;
             item.Images = GetCopyOfImages(Images);
+            item.ThumbnailUrl = ThumbnailUrl;
             item.ScheduledDate = ScheduledDate;
             item.NetworkId = NetworkId;
             item.CellType = CellType;

@@ -53,7 +53,7 @@ namespace GardaRia.Adapters
                 return string.Join(". ", inputErrors);
             }
 
-            return DefaultNetworkErrorMessage;
+            return apiResponse.Error.HasValue ? GetErrorMessage(apiResponse.Error.Value) : DefaultNetworkErrorMessage;
         }
 
         public string GetErrorMessage(ApiError error)

@@ -66,7 +66,7 @@ namespace GardaRia.Adapters.Diagnostic
 
                 return DiagnosticResult.Passed();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
                 _logger.Error("The diagnotic failed with exception", e);
                 return DiagnosticResult.Error("A problem with the files storage: " + e.Message);

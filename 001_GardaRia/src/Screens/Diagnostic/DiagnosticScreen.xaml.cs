@@ -103,8 +103,8 @@ namespace GardaRia.Screens.Diagnostic
             var diag = (DiagnosticItemViewModel)e.SelectedItem;
             ((ListView)sender).SelectedItem = null;
 
-            // A fix starts only between runs, and only for a check whose result is not OK.
-            if (this.ViewModel.IsDiagnosticRunning == false && diag.Result.IsOk == false)
+            // A fix starts only between runs, and only for a checked item whose result is not OK.
+            if (this.ViewModel.IsDiagnosticRunning == false && diag.Result?.IsOk == false)
             {
                 // User selected an error to fix
                 diag.TryFixAsync(this).DiscardTask();

@@ -14,7 +14,7 @@ namespace GardaRia.Screens.Diagnostic
     {
         public readonly IList<DiagnosticItemViewModel> _itemsSource;
         private ICommand _refreshCommand;
-        private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<GardaRiaViewModel>();
+        private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<DiagnosticScreenViewModel>();
         private CancellationTokenSource _cancellationSource;
 
         public DiagnosticScreenViewModel(IDiagnosticAdapterLocator diagnosticFactory)
@@ -58,7 +58,7 @@ namespace GardaRia.Screens.Diagnostic
         public async Task StartAsync()
         {
             IsBusy = true;
-            _cancellationSource = new CancellationTokenSource();
+            var cancellationSource = _cancellationSource = new CancellationTokenSource();
             Title = "Diagnostic";
 
             // Every item is reset before any check runs, so results from the previous run never
@@ -75,20 +75,20 @@ namespace GardaRia.Screens.Diagnostic
                     // Items are checked one at a time in list order. A cancelled token is expected
                     // to surface as OperationCanceledException, which ends the loop and leaves the
                     // title unchanged.
-                    await examiner.CheckAsync(_cancellationSource.Token);
+                    await examiner.CheckAsync(cancellationSource.Token);
 
                     if (examiner.Result.IsOk)
                     {
-                        _logger.Info($"{examiner.GetType().Name} passed");
+                        _logger.Info($"{examiner.Title} passed");
                     }
                     else if (examiner.Result.IsFailed)
                     {
                         failedCount++;
-                        _logger.Warn($"{examiner.GetType().Name} failed; error message: \"{examiner.Result.Message}\"");
+                        _logger.Warn($"{examiner.Title} failed; error message: \"{examiner.Result.Message}\"");
                     }
                     else
                     {
-                        _logger.Info($"{examiner.GetType().Name} result is unknow");
+                        _logger.Info($"{examiner.Title} result is unknow");
                     }
                 }
 
@@ -102,10 +102,13 @@ namespace GardaRia.Screens.Diagnostic
             }
 
             // Cleared after both a normal finish and a cancellation, so the refresh command can
-            // start a new run. Any exception other than OperationCanceledException skips this
-            // line, leaving IsDiagnosticRunning true.
-            _cancellationSource = null;
-            IsBusy = false;
+            // start a new run; a run started since then keeps its own. Any exception other than
+            // OperationCanceledException skips this, leaving IsDiagnosticRunning true.
+            if (_cancellationSource == cancellationSource)
+            {
+                _cancellationSource = null;
+                IsBusy = false;
+            }
         }
 
         public Task StopAsync()

@@ -355,7 +355,7 @@ namespace GardaRia.Services.Authorization
                 else if (timezone.StandardName == "EST" &&
                          timezone.DaylightName == "EDT")
                 {
-                    var result = timezones.FirstOrDefault(tz => tz.Id == "US Eastern Standard Time");
+                    var result = timezones.FirstOrDefault(tz => tz.Id == "Eastern Standard Time");
                     if (result != null)
                     {
                         return result;

@@ -210,7 +210,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Pumps the main thread until the app has been idle for a moment (no web page loading, no HTTP request
-        /// waiting for its answer), then prints the screen; what the app started, toasted or notified since the last
+        /// waiting for its answer, no background work waiting to start), then prints the screen; what the app started, toasted or notified since the last
         /// command is printed once.
         /// </summary>
         public string Settle(TimeSpan? atLeast = null)
@@ -220,7 +220,7 @@ namespace AndroidHost
 
             while (DateTime.UtcNow - start < TimeSpan.FromSeconds(30))
             {
-                var busy = Phone.RunPending() > 0 || WebViews().Any(Phone.IsLoading) || Phone.RequestsInFlight > 0;
+                var busy = Phone.RunPending() > 0 || WebViews().Any(Phone.IsLoading) || Phone.RequestsInFlight > 0 || ThreadPool.PendingWorkItemCount > 0;
 
                 if (busy)
                 {

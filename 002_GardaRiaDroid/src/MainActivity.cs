@@ -358,8 +358,8 @@ namespace GardaRia.Droid
 			if (intent.HasExtra("network"))
 				networkValue = intent.Extras.GetString("network");
 
-			if (intent.HasExtra("openUrl") && IsWebDomainUrl(intent.Extras.GetString("openUrl"), out _))
-				openUrlValue = intent.Extras.GetString("openUrl");
+			if (intent.HasExtra("openUrl") && IsWebDomainUrl(intent.Extras.GetString("openUrl"), out var openUri))
+				openUrlValue = openUri.OriginalString;
 
 			// Extras that hold none of the launch keys are no launch options
 			if (openKeyValue == null && networkValue == null && openUrlValue == null)

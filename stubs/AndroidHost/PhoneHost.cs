@@ -210,8 +210,8 @@ namespace AndroidHost
 
         /// <summary>
         /// Pumps the main thread until the app has been idle for a moment (no web page loading, no HTTP request
-        /// waiting for its answer, no background work waiting to start), then prints the screen; what the app started, toasted or notified since the last
-        /// command is printed once.
+        /// waiting for its answer, no background work waiting to start), then prints the screen; what the app
+        /// started, toasted or notified since the last command is printed once.
         /// </summary>
         public string Settle(TimeSpan? atLeast = null)
         {

@@ -164,7 +164,8 @@ namespace GardaRia.Networking
             var parameters = url.ParseUrlParameters();
             var address = url.Substring(MailtoPrefix.Length).Split('?')[0];
             return await _systemSharingAdapter.ShareEmailAsync(Uri.UnescapeDataString(address),
-                Uri.UnescapeDataString(parameters.GetValueOrDefault("subject") ?? string.Empty), Uri.UnescapeDataString(parameters.GetValueOrDefault("body") ?? string.Empty));
+                Uri.UnescapeDataString(parameters.GetValueOrDefault("subject") ?? string.Empty),
+                Uri.UnescapeDataString(parameters.GetValueOrDefault("body") ?? string.Empty));
         }
 
         public bool IsTechnicalUrl(string url)

@@ -122,7 +122,7 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
 
             // Request code is always 0 here, so each new simple notification's intent replaces
             // the extras of an earlier pending one.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, ApiHelper.HasPendingIntentRestrictions ? PendingIntentFlags.Immutable | PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, (ApiHelper.HasPendingIntentRestrictions ? PendingIntentFlags.Immutable | PendingIntentFlags.OneShot : PendingIntentFlags.OneShot) | PendingIntentFlags.UpdateCurrent);
             NotificationManager notificationManager = NotificationManager.FromContext(this);
 
             var notif = NotificationHelper.CreateNotification(this, pendingIntent, new Java.Lang.String(notification.Title), new Java.Lang.String(notification.Body), message.GetNumberCount(), notification.Sound != null);

@@ -34,10 +34,10 @@ namespace GardaRia.Screens.Manual
         {
             InitializeComponent();
 
-            // The resource is stored as OnPlatform<double>, so it must be cast to that type first
-            // and then converted to double. This one height is used by all four animation
+            // The resource is stored as OnPlatform<double>, so it is cast to that type, which
+            // converts to double. This one height is used by all four animation
             // rectangles.
-            _accountViewHeight = (double)(OnPlatform<double>)Application.Current.Resources["heightRequestAccountSelectionView"];
+            _accountViewHeight = (OnPlatform<double>)Application.Current.Resources["heightRequestAccountSelectionView"];
 
             // Both layers start hidden. The first SelectedAccount change makes the
             // selected-account layer visible, without animation when the old value is null.
@@ -49,7 +49,7 @@ namespace GardaRia.Screens.Manual
         /// This rectangle is one full width to the left, so the list slides in from the left edge.
         /// For example, with X = 0 and Width = 360, X becomes -360.
         /// </summary>
-        private Rectangle AccoutSelectionRectHide => new Rectangle
+        private Rectangle AccountSelectionRectHide => new Rectangle
         {
             X = X - Width,
             Y = Y,
@@ -57,7 +57,7 @@ namespace GardaRia.Screens.Manual
             Height = _accountViewHeight
         };
 
-        private Rectangle AccoutSelectionRectShow => new Rectangle
+        private Rectangle AccountSelectionRectShow => new Rectangle
         {
             X = X,
             Y = Y,
@@ -115,11 +115,11 @@ namespace GardaRia.Screens.Manual
                 manualNetworksAccountsScrollView.AbortAnimation("LayoutTo");
                 // The list is placed off-screen before it becomes visible, so it never appears at
                 // its final position before the slide starts.
-                manualNetworksAccountsScrollView.Layout(AccoutSelectionRectHide);
+                manualNetworksAccountsScrollView.Layout(AccountSelectionRectHide);
                 manualNetworksAccountsScrollView.IsVisible = true;
                 // This is not awaited, so the list slides in while the selected account slides
                 // out.
-                manualNetworksAccountsScrollView.LayoutTo(AccoutSelectionRectShow, AnimationDuration, Easing.Linear);
+                manualNetworksAccountsScrollView.LayoutTo(AccountSelectionRectShow, AnimationDuration, Easing.Linear);
             }
         }
 
@@ -152,10 +152,10 @@ namespace GardaRia.Screens.Manual
 
         private void Handle_NewAccountTapped(ManualNetworkAccountViewModel newValue)
         {
-            var selectedAccount = SelectedAccount;
+            var previousAccount = SelectedAccount;
             SelectedAccount = newValue;
-            if (SelectedAccount == selectedAccount) // if the new account is the same as the old then the bindable property wont support the selection handler so we call the handler manually
-                Handle_SelectedAccountPropertyChanged(this, selectedAccount, SelectedAccount);
+            if (SelectedAccount == previousAccount) // if the new account is the same as the old then the bindable property wont support the selection handler so we call the handler manually
+                Handle_SelectedAccountPropertyChanged(this, previousAccount, SelectedAccount);
         }
 
         private static void Handle_SelectedAccountPropertyChanged(BindableObject bindable, object oldValue, object newValue)
@@ -180,7 +180,7 @@ namespace GardaRia.Screens.Manual
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     view.manualNetworksAccountsScrollView.AbortAnimation("LayoutTo");
-                    if (!await view.manualNetworksAccountsScrollView.LayoutTo(view.AccoutSelectionRectHide, AnimationDuration, Easing.Linear))
+                    if (!await view.manualNetworksAccountsScrollView.LayoutTo(view.AccountSelectionRectHide, AnimationDuration, Easing.Linear))
                         view.manualNetworksAccountsScrollView.IsVisible = false;
                 });
             }

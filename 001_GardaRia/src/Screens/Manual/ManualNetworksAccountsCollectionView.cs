@@ -68,12 +68,12 @@ namespace GardaRia.Screens.Manual
         {
             // This resource must hold a List of FFImageLoading transformations, or the cast below
             // throws.
-            var frame = Application.Current.Resources["ffTransformationImageManualNetworkAccount"];
+            var transformations = Application.Current.Resources["ffTransformationImageManualNetworkAccount"];
 
             var logoImage = new CachedImage
             {
                 Style = (Style)Application.Current.Resources["styleImageManualNetworkAccount"],
-                Transformations = (List<FFImageLoading.Work.ITransformation>)frame
+                Transformations = (List<FFImageLoading.Work.ITransformation>)transformations
             };
 
             logoImage.SetBinding(CachedImage.SourceProperty, nameof(ManualNetworkAccountViewModel.LogoUrl));
@@ -88,7 +88,7 @@ namespace GardaRia.Screens.Manual
                 StrokeThickness = 0
             };
 
-            var redWhenFalseElseBlack = new BooleanTemplatedConverter<Color>
+            var redWhenTrueElseBlack = new BooleanTemplatedConverter<Color>
             {
                 True = Color.Red,
                 False = Color.Black
@@ -97,9 +97,9 @@ namespace GardaRia.Screens.Manual
             // Red when the account has overdue posts, black otherwise. Fill and stroke share one
             // converter so the circle shows as a single solid colour.
             overduePostsCircle.SetBinding(Circle.FillColorProperty, nameof(ManualNetworkAccountViewModel.HasOverduePosts),
-                converter: redWhenFalseElseBlack);
+                converter: redWhenTrueElseBlack);
             overduePostsCircle.SetBinding(Circle.StrokeColorProperty, nameof(ManualNetworkAccountViewModel.HasOverduePosts),
-                converter: redWhenFalseElseBlack);
+                converter: redWhenTrueElseBlack);
             // Circle and label both hide when there are no pending posts.
             overduePostsCircle.SetBinding(IsVisibleProperty, nameof(ManualNetworkAccountViewModel.HasBadge));
 
@@ -108,7 +108,7 @@ namespace GardaRia.Screens.Manual
             AbsoluteLayout.SetLayoutBounds(overduePostsCircle, new Rectangle(.95, .05, 20, 20));
             AbsoluteLayout.SetLayoutFlags(overduePostsCircle, AbsoluteLayoutFlags.PositionProportional);
 
-            var badage = new Label
+            var badge = new Label
             {
                 TextColor = Color.White,
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
@@ -117,13 +117,13 @@ namespace GardaRia.Screens.Manual
                 FontFamily = (OnPlatform<string>)Application.Current.Resources["fontDefault"]
             };
 
-            badage.SetBinding(Label.TextProperty, nameof(ManualNetworkAccountViewModel.Badge));
-            badage.SetBinding(IsVisibleProperty, nameof(ManualNetworkAccountViewModel.HasBadge));
+            badge.SetBinding(Label.TextProperty, nameof(ManualNetworkAccountViewModel.Badge));
+            badge.SetBinding(IsVisibleProperty, nameof(ManualNetworkAccountViewModel.HasBadge));
 
             // Same bounds as the circle, so the count text sits centred on top of it. It is listed
             // after the circle, so it draws above it.
-            AbsoluteLayout.SetLayoutBounds(badage, new Rectangle(.95, .05, 20, 20));
-            AbsoluteLayout.SetLayoutFlags(badage, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutBounds(badge, new Rectangle(.95, .05, 20, 20));
+            AbsoluteLayout.SetLayoutFlags(badge, AbsoluteLayoutFlags.PositionProportional);
 
             var networkTypeLogo = new CachedImage
             {
@@ -166,7 +166,7 @@ namespace GardaRia.Screens.Manual
                         {
                             logoImage,
                             overduePostsCircle,
-                            badage,
+                            badge,
                             networkTypeLogo
                         },
                         HeightRequest = logoImage.HeightRequest,

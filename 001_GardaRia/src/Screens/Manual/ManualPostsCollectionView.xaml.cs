@@ -1,6 +1,6 @@
 namespace GardaRia.Screens.Manual
 {
-	public partial class ManualPostsCollectionView : global::Xamarin.Forms.ContentView
+	public partial class ManualPostsCollectionView : Xamarin.Forms.ContentView
 	{
 		public ManualPostsCollectionView()
 		{

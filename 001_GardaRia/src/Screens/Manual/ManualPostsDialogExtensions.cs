@@ -90,7 +90,7 @@ namespace GardaRia.Screens.Manual
 
             const string contactUs = "Contact us";
             const string retry = "Retry";
-            var ret = await self.ConfirmAsync(new ExtendedConfirmConfig {
+            var dialogResult = await self.ConfirmAsync(new ExtendedConfirmConfig {
                 Title = "Cancelling failed",
                 Message = message.ToString(),
                 CancelText = "Dismiss",
@@ -100,12 +100,12 @@ namespace GardaRia.Screens.Manual
 
             // Same label matching as the posting error: true asks the caller to retry the cancel,
             // Dismiss or Contact us give false.
-            if (ret == retry)
+            if (dialogResult == retry)
             {
                 return true;
             }
 
-            if (ret == contactUs)
+            if (dialogResult == contactUs)
             {
                 await appFeedbackService.SendSupportEmail();
             }

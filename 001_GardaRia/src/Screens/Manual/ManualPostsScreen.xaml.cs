@@ -48,11 +48,11 @@ namespace GardaRia.Screens.Manual
             // UseCollectionView picks the sticky-header grid; otherwise the plain list is shown.
             if (!this.ViewModel.ConfigurationProvider.UseCollectionView)
             {
-                view = new Manual.ManualPostsListView();
+                view = new ManualPostsListView();
             }
             else
             {
-                view = new Manual.ManualPostsStickyCollectionView();
+                view = new ManualPostsStickyCollectionView();
             }
 
             Content = view;

@@ -37,7 +37,7 @@ namespace GardaRia.Screens.Manual
         private readonly ISystemSettingsAdapter _systemSettingsAdapter;
         private readonly SemaphoreSlim _listSourceSemaphore;
         private readonly SemaphoreSlim _reloadSourceSemaphore;
-        private readonly SemaphoreSlim _serverSynchSemaphore = new SemaphoreSlim(1);
+        private readonly SemaphoreSlim _serverSyncSemaphore = new SemaphoreSlim(1);
         private readonly IConfigurationProvider _configurationProvider;
         private readonly IReadOnlyDictionary<NetworkType, Func<Task>> AskForNativeApp;
         private readonly IReadOnlyDictionary<NetworkType, Func<ManualPostViewModel, Task>> DisplayPostingAlert;
@@ -531,14 +531,14 @@ namespace GardaRia.Screens.Manual
 
         private IList<ManualNetworkAccountViewModel> CreateAccountViewModels(
             PostsResponseSectionModel data,
-            Guid manualNetwordId)
+            Guid manualNetworkId)
         {
             if (data != null && data.Networks != null)
             {
                 return data.Networks
                     .Where(n => n.IsValid)
                     .Where(n =>
-                        n.Id == manualNetwordId
+                        n.Id == manualNetworkId
                         || n.Id == SelectedAccount?.NetworkId
                         || data.Posts.Any(p => p.HasNetworkId(n.Id)))
                     .Select(n => ManualNetworkAccountViewModel.From(n, data.Posts))
@@ -673,8 +673,8 @@ namespace GardaRia.Screens.Manual
                 }
                 if (!position.HasValue)
                 {
-                    var firstPosted = Posts.LastOrDefault(p => !p.IsPosted);
-                    position = ItemsSource.IndexOf(firstPosted) + 1;
+                    var lastNotPosted = Posts.LastOrDefault(p => !p.IsPosted);
+                    position = ItemsSource.IndexOf(lastNotPosted) + 1;
                 }
             }
 
@@ -709,7 +709,7 @@ namespace GardaRia.Screens.Manual
         private async Task<ManualPostsResponseModel> GetFullStateResponseAsync()
         {
             ManualPostsResponseModel result;
-            if (!_serverSynchSemaphore.Wait(0))
+            if (!_serverSyncSemaphore.Wait(0))
             {
                 _logger.Debug("Did not obtain ServerSyncSemaphore Lock as it was already obtained.");
                 result = null;
@@ -733,7 +733,7 @@ namespace GardaRia.Screens.Manual
                 }
                 finally
                 {
-                    _serverSynchSemaphore.Release();
+                    _serverSyncSemaphore.Release();
                 }
             }
 
@@ -1009,15 +1009,15 @@ namespace GardaRia.Screens.Manual
         {
             ItemsSource.Remove(postVM);
 
-            var posts = _cachedManualPostsData;
-            if(posts.Posts == null)
+            var cachedData = _cachedManualPostsData;
+            if(cachedData.Posts == null)
             {
                 return;
             }
-            var post = posts.Posts.FirstOrDefault(next => next.Id == postVM.Id);
+            var post = cachedData.Posts.FirstOrDefault(next => next.Id == postVM.Id);
             if (post != null)
             {
-                posts.Posts.Remove(post);
+                cachedData.Posts.Remove(post);
             }
         }
 

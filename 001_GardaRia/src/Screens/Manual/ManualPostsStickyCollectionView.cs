@@ -12,7 +12,6 @@ namespace GardaRia.Screens.Manual {
         private void InitStickyHeader() {
             var collectionView = (CollectionView) Content.FindByName("collectionView");
             var accountSelectionView = (ManualNetworkAccountSelectionView) Content.FindByName("accountSelectionView");
-            var refreshView = (RefreshView) Content.FindByName("refreshView");
             // The list header is a BoxView of the same height, so the picker overlays empty space
             // at the top and can slide up by at most this much.
             var maxOffset = accountSelectionView.HeightRequest;
@@ -32,11 +31,7 @@ namespace GardaRia.Screens.Manual {
                         y = Math.Max(y, -1 * maxOffset);
                     }
                 } else if (args.VerticalOffset < -1e-05) {
-                    if (args.VerticalDelta < 0) {
-                        y = accountSelectionView.TranslationY - args.VerticalDelta;
-                    } else {
-                        y = accountSelectionView.TranslationY - args.VerticalDelta;
-                    }
+                    y = accountSelectionView.TranslationY - args.VerticalDelta;
                 }
                 accountSelectionView.TranslationY = y;
             };

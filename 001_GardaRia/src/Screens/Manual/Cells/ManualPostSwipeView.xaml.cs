@@ -1,6 +1,6 @@
 namespace GardaRia.Screens.Manual.Cells
 {
-	public partial class ManualPostSwipeView : global::Xamarin.Forms.SwipeView
+	public partial class ManualPostSwipeView : Xamarin.Forms.SwipeView
 	{
 		public ManualPostSwipeView()
 		{

@@ -8,19 +8,19 @@ namespace GardaRia.Screens.Manual.Cells
 	/// </summary>
 	public class ManualPostTemplateSelector : DataTemplateSelector
 	{
-        public DataTemplate PendingPostImageTimeplate { get; set; }
+        public DataTemplate PendingPostImageTemplate { get; set; }
 
-        public DataTemplate PendingPostLinkOnlyTimeplate { get; set; }
+        public DataTemplate PendingPostLinkOnlyTemplate { get; set; }
 
-		public DataTemplate PendingPostTextOnlyTimeplate { get; set; }
+		public DataTemplate PendingPostTextOnlyTemplate { get; set; }
 
 		public DataTemplate LabelHistoryTemplate { get; set; }
 
         public DataTemplate AlreadyPostedImageTemplate { get; set; }
 
-        public DataTemplate AlreadyPostedLinkOnlyTimeplate { get; set; }
+        public DataTemplate AlreadyPostedLinkOnlyTemplate { get; set; }
 
-        public DataTemplate AlreadyPostedTextOnlyTimeplate { get; set; }
+        public DataTemplate AlreadyPostedTextOnlyTemplate { get; set; }
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
 		{
@@ -32,13 +32,13 @@ namespace GardaRia.Screens.Manual.Cells
             switch (cell.CellType)
             {
                 case ManualPostCellType.PendingPostImage:
-                    return PendingPostImageTimeplate;
+                    return PendingPostImageTemplate;
 
                 case ManualPostCellType.PendingPostLinkOnly:
-                    return PendingPostLinkOnlyTimeplate;
+                    return PendingPostLinkOnlyTemplate;
 
                 case ManualPostCellType.PendingPostTextOnly:
-                    return PendingPostTextOnlyTimeplate;
+                    return PendingPostTextOnlyTemplate;
 
                 case ManualPostCellType.LabelHistory:
                     return LabelHistoryTemplate;
@@ -47,10 +47,10 @@ namespace GardaRia.Screens.Manual.Cells
                     return AlreadyPostedImageTemplate;
 
                 case ManualPostCellType.AlreadyPostedLinkOnly:
-                    return AlreadyPostedLinkOnlyTimeplate;
+                    return AlreadyPostedLinkOnlyTemplate;
 
                 case ManualPostCellType.AlreadyPostedTextOnly:
-                    return AlreadyPostedTextOnlyTimeplate;
+                    return AlreadyPostedTextOnlyTemplate;
 
             // An unknown CellType fails loudly instead of falling back to some layout, so adding a
             // new enum value requires a matching case here.

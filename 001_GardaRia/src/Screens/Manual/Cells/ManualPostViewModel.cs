@@ -171,7 +171,7 @@ namespace GardaRia.Screens.Manual.Cells
 
                 if (value)
                 {
-                    ProgressStr = value ? "Downloading 0B" : null;
+                    ProgressStr = "Downloading 0B";
                     // Index 0 is used only for multi-image posts. -1 hides both index texts.
                     ProgressIndex = Images != null && Images.Count > 1 ? 0 : -1;
                 }
@@ -296,7 +296,7 @@ namespace GardaRia.Screens.Manual.Cells
                 ImageWasLoadedSuccessfully = false;
                 // For FFImageLoading error args the full exception is logged. Otherwise the
                 // argument's ToString is logged.
-                var errorMsg = arg is FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs ee ? ee.Exception.ToString() : arg?.ToString();
+                var errorMsg = arg is FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs errorArgs ? errorArgs.Exception.ToString() : arg?.ToString();
                 _logger.Warn($"FFImage failed to load an Post image: {errorMsg}");
                 ReloadImageInBackgroundAsync().DiscardTask();
             });
@@ -345,7 +345,6 @@ namespace GardaRia.Screens.Manual.Cells
             ScheduledDate = model.DateTimeUtc.ToLocalTime();
             NetworkId = networkId;
             IsPosted = model.IsPosted(networkId);
-            NetworkId = networkId;
 
             FormattedCaption = new FormattedString();
             if (HasImages)
@@ -499,11 +498,9 @@ namespace GardaRia.Screens.Manual.Cells
             }
 
             // A failed image restarts the retry loop whenever the texts are refreshed.
-            switch (ImageWasLoadedSuccessfully)
+            if (ImageWasLoadedSuccessfully == false)
             {
-                case false:
-                    ReloadImageInBackgroundAsync().DiscardTask();
-                    break;
+                ReloadImageInBackgroundAsync().DiscardTask();
             }
         }
 

@@ -253,12 +253,12 @@ namespace GardaRia.Screens
                     if (ExtendedDevice.IsWideScreen(_lastWidth))
                     {
                         // X and Y of 0.5 center the frame. Width is proportional, 0.8 on wide
-                        // screens, and height -1 sizes to content.
-                        AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 0.8, -1));
+                        // screens, and an AutoSize height sizes to content.
+                        AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 0.8, AbsoluteLayout.AutoSize));
                     }
                     else
                     {
-                        AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 1, -1));
+                        AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 1, AbsoluteLayout.AutoSize));
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace GardaRia.Droid.Helpers
                 case ClientError.RedirectLoop:
                     return ExtendedWebNavigationResult.HttpTooManyRedirects;
                 default:
-                    return ExtendedWebNavigationResult.UknownFailure;
+                    return ExtendedWebNavigationResult.UnknownFailure;
             }
         }
 

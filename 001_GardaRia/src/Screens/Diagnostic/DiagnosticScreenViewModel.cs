@@ -17,11 +17,11 @@ namespace GardaRia.Screens.Diagnostic
         private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<DiagnosticScreenViewModel>();
         private CancellationTokenSource _cancellationSource;
 
-        public DiagnosticScreenViewModel(IDiagnosticAdapterLocator diagnosticFactory)
+        public DiagnosticScreenViewModel(IDiagnosticAdapterLocator diagnosticAdapterLocator)
         {
             Title = "Diagnostic";
-            _itemsSource = diagnosticFactory.Examiners
-                .Select((exmnr) => new DiagnosticItemViewModel(exmnr.Examiner, exmnr.Name))
+            _itemsSource = diagnosticAdapterLocator.Examiners
+                .Select((entry) => new DiagnosticItemViewModel(entry.Examiner, entry.Name))
                 .ToList();
         }
 

@@ -43,12 +43,12 @@ namespace GardaRia.Screens.Errors
                 if (ExtendedDevice.IsWideScreen(width))
                 {
                     // Width is proportional under the XAML flags, so a 1000-wide screen gives the
-                    // frame 800 before margins; height -1 keeps its natural size.
-                    AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 0.8, -1));
+                    // frame 800 before margins; an AutoSize height keeps its natural size.
+                    AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 0.8, AbsoluteLayout.AutoSize));
                 }
                 else
                 {
-                    AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 1, -1));
+                    AbsoluteLayout.SetLayoutBounds(frameErrorInfo, new Rectangle(0.5, 0.5, 1, AbsoluteLayout.AutoSize));
                 }
             }
         }

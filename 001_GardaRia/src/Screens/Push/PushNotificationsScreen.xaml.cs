@@ -176,7 +176,7 @@ namespace GardaRia.Screens.Push
                 // it.
                 if (ViewModel.PermissionStatus == PermissionStatus.Denied && videoPlayer.Status == Screens.Shared.Video.VideoStatus.Paused) {
                     _playRequested = true;
-                    videoPlayer.Position = TimeSpan.FromSeconds(0);
+                    videoPlayer.Position = TimeSpan.Zero;
                     videoPlayer.Play();
                 }
             }

@@ -52,7 +52,7 @@ namespace GardaRia.Screens.Shared
                     if (words.Length > 100)
                     {
                         label.ShortTextVisible = true;
-                        label.ReadMoreLabel = true;
+                        label.ReadMoreVisible = true;
                     }
                 }
                 else
@@ -64,14 +64,14 @@ namespace GardaRia.Screens.Shared
                         if (words.Length > 100)
                         {
                             label.ShortTextVisible = true;
-                            label.ReadMoreLabel = true;
+                            label.ReadMoreVisible = true;
                         }
                     }
                 }
             }
         }
 
-        public bool ReadMoreLabel { get; set; }
+        public bool ReadMoreVisible { get; set; }
 
         private readonly Label _bodyLabel;
         private readonly Label _readMoreLabel;
@@ -142,7 +142,7 @@ namespace GardaRia.Screens.Shared
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
             _readMoreLabel.GestureRecognizers.Add(tapGestureRecognizer);
-            var totalLayout = new StackLayout
+            Content = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -153,7 +153,6 @@ namespace GardaRia.Screens.Shared
                     _readMoreLabel
                 }
             };
-            Content = totalLayout;
         }
 
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)

@@ -85,7 +85,7 @@ namespace GardaRia.Screens.Start
 
         void Handle_Unfocused(object sender, FocusEventArgs e)
         {
-            (BindingContext as CreateAccountScreenViewModel).HideKeyboard();
+            ViewModel.HideKeyboard();
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace GardaRia.Screens.Start
         /// </summary>
         void Handle_TimezoneUnfocused(object sender, FocusEventArgs e)
         {
-            (BindingContext as CreateAccountScreenViewModel).HideKeyboard();
+            ViewModel.HideKeyboard();
             entryEmail.Focus();
         }
     }

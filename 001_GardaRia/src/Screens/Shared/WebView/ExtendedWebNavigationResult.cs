@@ -6,7 +6,7 @@ namespace GardaRia.Screens.Shared.WebView
         /// Explicit values; Success is 0.
         /// </summary>
         Success = 0,
-        UknownFailure = 1,
+        UnknownFailure = 1,
         Timeout = 2,
         Cancelled = 3,
         HttpTooManyRedirects = 4

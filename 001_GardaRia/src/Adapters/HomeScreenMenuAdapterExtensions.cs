@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace GardaRia.Adapters
 {
-    public static class IHomeScreenMenuAdapterExtensions
+    public static class HomeScreenMenuAdapterExtensions
     {
         /// <summary>
         /// Clears existing shortcuts first so no stale items stay after logout; logged-in users

@@ -125,10 +125,10 @@ namespace GardaRia.Helpers
                 return null;
             }
 
-            string str = Path.GetExtension(path);
-            if (!string.IsNullOrEmpty(str))
+            string extension = Path.GetExtension(path);
+            if (!string.IsNullOrEmpty(extension))
             {
-                return str;
+                return extension;
             }
             int length = path.Length;
             int index = length;

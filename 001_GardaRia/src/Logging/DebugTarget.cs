@@ -15,7 +15,7 @@ namespace GardaRia.Logging
     {
         private readonly IConfigurationProvider _configProvider;
         private readonly IPrivacyState _privacyState;
-        private readonly ILogLevelStrategy _stategy;
+        private readonly ILogLevelStrategy _strategy;
 
         public IConfigurationProvider ConfigProvider => _configProvider;
 
@@ -29,12 +29,12 @@ namespace GardaRia.Logging
             // privacy check always passes for this target.
             _privacyState = new DebugPrivacyState();
             // Only the strategy is required; a null config provider is accepted here.
-            _stategy = strategy ?? throw new ArgumentNullException(nameof(strategy));
+            _strategy = strategy ?? throw new ArgumentNullException(nameof(strategy));
         }
 
         protected override void Write(LogWriteContext context, LogEventInfo entry)
         {
-            if (_stategy.ShouldWrite(this, entry))
+            if (_strategy.ShouldWrite(this, entry))
             {
                 var text = Layout.GetFormattedString(context, entry);
                 Console.WriteLine(text);

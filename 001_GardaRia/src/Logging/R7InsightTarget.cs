@@ -15,7 +15,7 @@ namespace GardaRia.Logging
     {
         private readonly IConfigurationProvider _configProvider;
         private readonly IPrivacyState _privacyState;
-        private readonly ILogLevelStrategy _stategy;
+        private readonly ILogLevelStrategy _strategy;
         private readonly AsyncLogger _r7Logger;
 
         public R7InsightTarget(
@@ -28,7 +28,7 @@ namespace GardaRia.Logging
         {
             _configProvider = configProvider ?? throw new ArgumentNullException(nameof(configProvider));
             _privacyState = privacyState ?? throw new ArgumentNullException(nameof(privacyState));
-            _stategy = strategy ?? throw new ArgumentNullException(nameof(strategy));
+            _strategy = strategy ?? throw new ArgumentNullException(nameof(strategy));
 
             // Checked before the logger is created so a null config cannot leave a half-configured
             // logger.
@@ -59,7 +59,7 @@ namespace GardaRia.Logging
 
         protected override void Write(LogWriteContext context, LogEventInfo entry)
         {
-            if (_stategy.ShouldWrite(this, entry))
+            if (_strategy.ShouldWrite(this, entry))
             {
                 var text = Layout.GetFormattedString(context, entry);
                 // Only queues the line on the async logger; sending happens later, so Write

@@ -107,10 +107,10 @@ namespace GardaRia.Networking
         public Task<ApiClientResponse<AppleLoginResponseModel>> AppleLogInAsync(AppleLoginRequestModel requestModel, CancellationToken cancellationToken = default)
             => SendNoAuthAsync<AppleLoginResponseModel, AppleLoginRequestModel>(HttpMethod.Post, AppleLoginPath, requestModel, cancellationToken);
 
-        public Task<ApiClientResponse<FacebookSignUpResponseModel>> FacebookSingUpAsync(FacebookSignUpRequestModel requestModel, CancellationToken cancellationToken = default)
+        public Task<ApiClientResponse<FacebookSignUpResponseModel>> FacebookSignUpAsync(FacebookSignUpRequestModel requestModel, CancellationToken cancellationToken = default)
             => SendNoAuthAsync<FacebookSignUpResponseModel, FacebookSignUpRequestModel>(HttpMethod.Post, FacebookSignUpPath, requestModel, cancellationToken);
 
-        public Task<ApiClientResponse<AppleSignUpResponseModel>> AppleSingUpAsync(AppleSignUpRequestModel requestModel, CancellationToken cancellationToken = default)
+        public Task<ApiClientResponse<AppleSignUpResponseModel>> AppleSignUpAsync(AppleSignUpRequestModel requestModel, CancellationToken cancellationToken = default)
             => SendNoAuthAsync<AppleSignUpResponseModel, AppleSignUpRequestModel>(HttpMethod.Post, AppleSignUpPath, requestModel, cancellationToken);
 
         /// <summary>
@@ -158,15 +158,15 @@ namespace GardaRia.Networking
 
         internal static ApiError ToApiError(HttpStatusCode statusCode)
         {
-            switch ((int)statusCode)
+            switch (statusCode)
             {
-                case 400:
+                case HttpStatusCode.BadRequest:
                     return ApiError.BadRequest;
-                case 401:
+                case HttpStatusCode.Unauthorized:
                     return ApiError.UserUnauthorized;
-                case 403:
+                case HttpStatusCode.Forbidden:
                     return ApiError.Forbidden;
-                case 417:
+                case HttpStatusCode.ExpectationFailed:
                     return ApiError.ExpectationFailed;
                 default:
                     return (int)statusCode >= 500 ? ApiError.ServerFailure : ApiError.Unknown;

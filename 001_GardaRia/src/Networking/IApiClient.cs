@@ -32,11 +32,8 @@ namespace GardaRia.Networking
         Task<ApiClientResponse<LoginResponseModel>> LogInAsync(LoginRequestModel requestModel, CancellationToken cancellationToken = default);
         Task<ApiClientResponse<FacebookLoginResponseModel>> FacebookLogInAsync(FacebookLoginRequestModel requestModel, CancellationToken cancellationToken = default);
         Task<ApiClientResponse<AppleLoginResponseModel>> AppleLogInAsync(AppleLoginRequestModel requestModel, CancellationToken cancellationToken = default);
-        /// <summary>
-        /// Name spelled as declared; callers must use it as is.
-        /// </summary>
-        Task<ApiClientResponse<FacebookSignUpResponseModel>> FacebookSingUpAsync(FacebookSignUpRequestModel requestModel, CancellationToken cancellationToken = default);
-        Task<ApiClientResponse<AppleSignUpResponseModel>> AppleSingUpAsync(AppleSignUpRequestModel requestModel, CancellationToken cancellationToken = default);
+        Task<ApiClientResponse<FacebookSignUpResponseModel>> FacebookSignUpAsync(FacebookSignUpRequestModel requestModel, CancellationToken cancellationToken = default);
+        Task<ApiClientResponse<AppleSignUpResponseModel>> AppleSignUpAsync(AppleSignUpRequestModel requestModel, CancellationToken cancellationToken = default);
         
         Task<ApiClientResponse<ValidateReceiptResponseModel>> SendReceiptAsync(ValidateReceiptRequestModel receiptModel, CancellationToken cancellationToken = default);
         Task<ApiClientResponse<UploadInitializationResponseModel>> InitializeUploadAsync(UploadInitializationRequestModel requestModel, CancellationToken cancellationToken = default);

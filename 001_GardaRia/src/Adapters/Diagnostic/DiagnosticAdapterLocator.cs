@@ -25,8 +25,8 @@ namespace GardaRia.Adapters.Diagnostic
             
             // Two separate TCP-ping inspectors are resolved and each gets its own host; this
             // relies on the container returning distinct instances for this interface.
-            var googleInspector = resolver.Resolve<ITCPingDiagnosticInspector>();
-            googleInspector.Host = configProvider.WebDomain;
+            var webInspector = resolver.Resolve<ITCPingDiagnosticInspector>();
+            webInspector.Host = configProvider.WebDomain;
 
             var apiInspector = resolver.Resolve<ITCPingDiagnosticInspector>();
             apiInspector.Host = configProvider.ApiDomain;
@@ -48,7 +48,7 @@ namespace GardaRia.Adapters.Diagnostic
                             , (pushFCM, "Push notifications: registered with FCM")
                             , (connectivity, "Internet access: connected to WiFi/Cell Data")
                             , (dnsInspector, "Internet access: DNS resolves")
-                            , (googleInspector, "Internet access: connect to GardaRia Web")
+                            , (webInspector, "Internet access: connect to GardaRia Web")
                             , (apiInspector, "Internet access: Connect to GardaRia API")
                             , (storageFiles, "Storage Files")
                             , (pushRegistrationInspector, "Push notifications: registered with server")

@@ -6,7 +6,7 @@ namespace GardaRia.Adapters.Diagnostic
     public interface IDiagnosticAdapterLocator
     {
         /// <summary>
-        /// Each examiner is paired with the host key it checks.
+        /// Each examiner is paired with the name shown for its check.
         /// </summary>
         IEnumerable<(IDiagnosticInspectorBase Examiner, string Name)> Examiners { get; }
     }

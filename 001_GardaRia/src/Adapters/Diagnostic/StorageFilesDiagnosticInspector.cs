@@ -57,9 +57,9 @@ namespace GardaRia.Adapters.Diagnostic
 
                 // After deletion the load is expected to return null; any other result is reported
                 // as a delete failure.
-                var isDeleted = await _fileStorage.LoadFileBytesAsync(filePath);
+                var contentAfterDelete = await _fileStorage.LoadFileBytesAsync(filePath);
 
-                if (isDeleted != default(byte[]))
+                if (contentAfterDelete != default(byte[]))
                 {
                     return DiagnosticResult.Error("A problem with deleting files from the storage");
                 }

@@ -166,7 +166,7 @@ namespace GardaRia.Services.Authorization
                     Email = email,
                     FacebookToken = result.TokenString
                 };
-                var response = await _apiClient.FacebookSingUpAsync(requestModel);
+                var response = await _apiClient.FacebookSignUpAsync(requestModel);
                 // Three separate failure layers: a transport or API error, an empty body, and
                 // errors reported inside the payload. Only a response that passes all three
                 // carries a usable token and URI.
@@ -218,7 +218,7 @@ namespace GardaRia.Services.Authorization
                     Timezone = timezone,
                     IdentityToken = result.IdentityToken
                 };
-                var response = await _apiClient.AppleSingUpAsync(requestModel);
+                var response = await _apiClient.AppleSignUpAsync(requestModel);
                 if (response.HasError)
                 {
                     _logger.Warn("CreateAccountWithAppleAsync: Account (Apple) wasn't created: {0}", response.Error);

@@ -14,7 +14,7 @@ namespace GardaRia.Helpers
         /// </summary>
         public static bool IsOpenManualPostsKey(this string openScreenName)
         {
-            return openScreenName.Equals("ManualPosts", StringComparison.OrdinalIgnoreCase);
+            return openScreenName.Equals(App.OpenScreenNameManualPosts, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

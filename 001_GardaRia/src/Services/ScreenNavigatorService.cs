@@ -161,12 +161,12 @@ namespace GardaRia.Services
             {
                 foreach (var childPage in (rootPage as NavigationPage).Navigation.NavigationStack)
                 {
-                    var rootpages = FindShownPages<TPage>(childPage);
+                    var childMatches = FindShownPages<TPage>(childPage);
                     // The recursive call always returns a list, so this check never skips
                     // anything.
-                    if (rootpages != null)
+                    if (childMatches != null)
                     {
-                        foreach (var page in rootpages)
+                        foreach (var page in childMatches)
                         {
                             pages.Add(page);
                         }
@@ -187,15 +187,15 @@ namespace GardaRia.Services
         /// <param name="launchOptions"></param>
         public void ShowRootScreen(bool isAuthenticated, Dictionary<string, string> launchOptions)
         {
-            var result = false;
+            var rootScreenShown = false;
             string actionOptionValue = null;
             string networkOptionValue = null;
             string urlOptionValue = null;
             // Missing keys and a null launchOptions both leave the values null, which falls
             // through to the default path below.
-            launchOptions?.TryGetValue("open", out actionOptionValue);
-            launchOptions?.TryGetValue("network", out networkOptionValue);
-            launchOptions?.TryGetValue("openUrl", out urlOptionValue);
+            launchOptions?.TryGetValue(App.LaunchOptionKeyOpenScreen, out actionOptionValue);
+            launchOptions?.TryGetValue(App.LaunchOptionKeyManualNetwork, out networkOptionValue);
+            launchOptions?.TryGetValue(App.LaunchOptionKeyOpenUrl, out urlOptionValue);
             // Precedence is: a manual-posts request with a valid network Guid wins even when
             // signed out; otherwise signed-out users get the intro; everyone else gets the main
             // screen.
@@ -204,14 +204,14 @@ namespace GardaRia.Services
                 if (!isAuthenticated)
                 {
                     ShowIntroScreen();
-                    result = true;
+                    rootScreenShown = true;
                 }
             }
             else if (actionOptionValue.IsOpenManualPostsKey())
             {
                 Guid targetNetworkGuid;
-                // An unparsable or missing "network" value leaves result false, so the user lands
-                // on the main screen instead.
+                // An unparsable or missing "network" value leaves rootScreenShown false, so the user
+                // lands on the main screen instead.
                 if (Guid.TryParse(networkOptionValue, out targetNetworkGuid))
                 {
                     Page postsScreen = new ManualPostsScreen(targetNetworkGuid);
@@ -222,18 +222,18 @@ namespace GardaRia.Services
                     var navigationPage = CreateNavigationPage(mainPage);
                     navigationPage.PushAsync(postsScreen);
                     CurrentPage = navigationPage;
-                    result = true;
+                    rootScreenShown = true;
                 }
             }
             else if (!isAuthenticated)
             {
                 ShowIntroScreen();
-                result = true;
+                rootScreenShown = true;
             }
 
             // Only the main-screen path can be followed by the push-permission prompt, pushed on
             // top of the new main screen.
-            if (!result)
+            if (!rootScreenShown)
             {
                 // A relative or malformed "openUrl" value opens the main screen's start page.
                 ShowMainScreen(Uri.TryCreate(urlOptionValue, UriKind.Absolute, out var launchUri) ? launchUri : null);
@@ -454,8 +454,8 @@ namespace GardaRia.Services
 
             _logger.Info("Set MainPage to GardaRiaPage");
             // A new root NavigationPage is built, so any pages previously stacked are dropped.
-            GardaRiaPage p = uri != null ? new GardaRiaPage(uri) : new GardaRiaPage();
-            CurrentPage = CreateNavigationPage(p);
+            GardaRiaPage mainPage = uri != null ? new GardaRiaPage(uri) : new GardaRiaPage();
+            CurrentPage = CreateNavigationPage(mainPage);
             return true;
         }
 
@@ -533,7 +533,7 @@ namespace GardaRia.Services
             _logger.Info("Push to MainPage the LoginScreen");
             // These sign-in and sign-up screens are only ever pushed; with a non-navigation root
             // the request is logged and refused rather than replacing the root.
-            if (MainPage is NavigationPage navPage)
+            if (MainPage is NavigationPage)
             {
                 CurrentPage.Navigation.PushAsync(new LoginScreen());
                 return true;
@@ -555,7 +555,7 @@ namespace GardaRia.Services
             }
 
             _logger.Info("Push to MainPage the PriceDisclosureScreen");
-            if (MainPage is NavigationPage navPage)
+            if (MainPage is NavigationPage)
             {
                 CurrentPage.Navigation.PushAsync(new PriceDisclosureScreen());
                 return true;
@@ -576,7 +576,7 @@ namespace GardaRia.Services
             }
 
             _logger.Info("Push to MainPage the CreateAccountScreen");
-            if (MainPage is NavigationPage navPage)
+            if (MainPage is NavigationPage)
             {
                 CurrentPage.Navigation.PushAsync(new CreateAccountScreen(signUpData));
                 return true;
@@ -597,7 +597,7 @@ namespace GardaRia.Services
             }
 
             _logger.Info("Push to MainPage the CreateAccountFacebookScreen");
-            if (MainPage is NavigationPage navPage)
+            if (MainPage is NavigationPage)
             {
                 CurrentPage.Navigation.PushAsync(new CreateAccountFacebookScreen(signUpData));
                 return true;
@@ -617,8 +617,8 @@ namespace GardaRia.Services
                 return false;
             }
 
-            _logger.Info("Push to MainPage the CreateAccountFacebookScreen");
-            if (MainPage is NavigationPage navPage)
+            _logger.Info("Push to MainPage the CreateAccountAppleScreen");
+            if (MainPage is NavigationPage)
             {
                 CurrentPage.Navigation.PushAsync(new CreateAccountAppleScreen(signUpData));
                 return true;

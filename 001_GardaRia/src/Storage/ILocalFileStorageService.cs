@@ -20,7 +20,7 @@ namespace GardaRia.Storage
         /// Opens or creates the file for reading and writing by default; the caller disposes the
         /// stream.
         /// </summary>
-        Task<FileStream> OpenFileAsync(string fullName, FileMode fileModel = FileMode.OpenOrCreate,
+        Task<FileStream> OpenFileAsync(string fullName, FileMode fileMode = FileMode.OpenOrCreate,
             FileAccess fileAccess = FileAccess.ReadWrite);
 
         Task<byte[]> LoadFileBytesAsync(string fullName);

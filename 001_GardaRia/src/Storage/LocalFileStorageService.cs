@@ -41,10 +41,10 @@ namespace GardaRia.Storage
             }
         }
 
-        public Task<FileStream> OpenFileAsync(string fullName, FileMode fileModel = FileMode.OpenOrCreate, FileAccess fileAccess = FileAccess.ReadWrite)
+        public Task<FileStream> OpenFileAsync(string fullName, FileMode fileMode = FileMode.OpenOrCreate, FileAccess fileAccess = FileAccess.ReadWrite)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(fullName));
-            return Task.FromResult(new FileStream(fullName, fileModel, fileAccess, FileShare.Read, 4096, true));
+            return Task.FromResult(new FileStream(fullName, fileMode, fileAccess, FileShare.Read, 4096, true));
         }
 
         /// <summary>

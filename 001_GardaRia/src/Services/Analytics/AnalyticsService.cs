@@ -13,7 +13,7 @@ namespace GardaRia.Services.Analytics
     public sealed class AnalyticsService : IAnalyticsService
     {
         private readonly IAnalyticsAdapter _analyticsAdapter;
-        private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<App>();
+        private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<AnalyticsService>();
 
         public AnalyticsService(IAnalyticsAdapter analyticsAdapter)
         {

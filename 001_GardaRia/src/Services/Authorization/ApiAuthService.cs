@@ -45,7 +45,7 @@ namespace GardaRia.Services.Authorization
         /// Raised synchronously on the calling thread. With no subscribers the token is simply
         /// dropped.
         /// </summary>
-        private void RaiseNewEvent(ApiAuthCause cause, string authToken)
+        private void RaiseSent(ApiAuthCause cause, string authToken)
             => Sent?.Invoke(this, new ApiAuthEventArgs(cause, authToken));
 
         public async Task<ApiClientResponse<Uri, string>> FacebookLogInAsync()
@@ -89,7 +89,7 @@ namespace GardaRia.Services.Authorization
                 // Listeners receive the token before the caller gets the URI. A handler that
                 // throws here lands in the catch below and turns a successful login into an error
                 // response.
-                RaiseNewEvent(ApiAuthCause.LoginFacebook, response.Data.Token);
+                RaiseSent(ApiAuthCause.LoginFacebook, response.Data.Token);
 
                 return new ApiClientResponse<Uri, string>(response.Data.GetUri());
             }
@@ -124,7 +124,7 @@ namespace GardaRia.Services.Authorization
                 }
                 _logger.Debug("AppleSignInAsync: API result is OK");
 
-                RaiseNewEvent(ApiAuthCause.LoginApple, response.Data.Token);
+                RaiseSent(ApiAuthCause.LoginApple, response.Data.Token);
 
                 return new ApiClientResponse<Uri, string>(response.Data.GetUri());
             }
@@ -187,7 +187,7 @@ namespace GardaRia.Services.Authorization
                 }
                 _logger.Debug("CreateAccountWithFacebookAsync: Account (Facebook) is created successfully");
 
-                RaiseNewEvent(ApiAuthCause.AccountCreatedFacebook, response.Data.Token);
+                RaiseSent(ApiAuthCause.AccountCreatedFacebook, response.Data.Token);
 
                 return new ApiClientResponse<Uri, string>(response.Data.GetUri());
             }
@@ -200,8 +200,7 @@ namespace GardaRia.Services.Authorization
 
         public async Task<ApiClientResponse<Uri, string>> CreateAccountWithAppleAsync(string timezone)
         {
-            // The log tag reads as the Facebook flow, but this method is the Apple sign-up path.
-            _logger.Debug("CreateAccountWithFacebookAsync");
+            _logger.Debug("CreateAccountWithAppleAsync");
 
             try
             {
@@ -236,7 +235,7 @@ namespace GardaRia.Services.Authorization
                 }
                 _logger.Debug("CreateAccountWithAppleAsync: Account (Apple) is created successfully");
 
-                RaiseNewEvent(ApiAuthCause.AccountCreatedApple, response.Data.Token);
+                RaiseSent(ApiAuthCause.AccountCreatedApple, response.Data.Token);
 
                 return new ApiClientResponse<Uri, string>(response.Data.GetUri());
             }
@@ -284,7 +283,7 @@ namespace GardaRia.Services.Authorization
 
             // The cause value lets listeners tell a brand-new account apart from a plain login.
             // Both carry the session token to store.
-            RaiseNewEvent(ApiAuthCause.AccountCreatedManual, response.Data.Token);
+            RaiseSent(ApiAuthCause.AccountCreatedManual, response.Data.Token);
 
             return new ApiClientResponse<Uri, string>(response.Data.GetUri());
         }
@@ -317,7 +316,7 @@ namespace GardaRia.Services.Authorization
             }
             _logger.Debug("Login is performed successfully");
 
-            RaiseNewEvent(ApiAuthCause.LoginManual, response.Data.Token);
+            RaiseSent(ApiAuthCause.LoginManual, response.Data.Token);
 
             return new ApiClientResponse<Uri, string>(response.Data.GetUri());
         }
@@ -403,23 +402,17 @@ namespace GardaRia.Services.Authorization
             // "(-08:00:00) " plus the local display name. TimeSpan prints as "-08:00:00", so this
             // only matches if the server list formats names the same way.
             var name = $"({timezone.BaseUtcOffset}) {TimeZoneInfo.Local.DisplayName}";
-            var result1 = timezones.FirstOrDefault(tz => tz.Name == name);
-            if (result1 != null)
+            var nameMatch = timezones.FirstOrDefault(tz => tz.Name == name);
+            if (nameMatch != null)
             {
-                return result1;
+                return nameMatch;
             }
 
             // Last resort: the first entry whose offset is at least the local base offset, in the
             // server's list order. If the list is sorted ascending, a device at UTC+05:45 with no
             // exact entry gets the next zone east, e.g. +06:00. If no entry reaches the local
             // offset, the result is null.
-            var result2 = timezones.FirstOrDefault(tz => tz.UtcOffset >= timezone.BaseUtcOffset);
-            if (result2 != null)
-            {
-                return result2;
-            }
-
-            return null;
+            return timezones.FirstOrDefault(tz => tz.UtcOffset >= timezone.BaseUtcOffset);
         }
     }
 

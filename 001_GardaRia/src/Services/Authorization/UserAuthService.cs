@@ -117,15 +117,15 @@ namespace GardaRia.Services.Authorization
 
         private async Task CheckLoginStatusAsync()
         {
-            var _userAuthToken = await _cookieAdapter.FindCookieAsync(_configurationProvider.TknCookieName);
+            var tokenCookie = await _cookieAdapter.FindCookieAsync(_configurationProvider.TknCookieName);
             // A missing token cookie only counts as a logout when a token is held; with no cookie
             // and no token nothing happens.
-            if (!string.IsNullOrEmpty(_webAuthToken) && _userAuthToken == null)
+            if (!string.IsNullOrEmpty(_webAuthToken) && tokenCookie == null)
             {
                 await LogOutAsync(null, LogoutCause.UserLoggedOut);
-            }else if (_userAuthToken != null)
+            }else if (tokenCookie != null)
             {
-                await LogInAsync(_userAuthToken.Value);    
+                await LogInAsync(tokenCookie.Value);    
             }
         }
 
@@ -210,7 +210,7 @@ namespace GardaRia.Services.Authorization
 
         private async Task LogInAsync(string authToken)
         {
-            _logger.Debug($"LogInAsync");
+            _logger.Debug("LogInAsync");
             // Cheap check outside the lock; it is repeated inside because the token may change
             // while waiting.
             if (_webAuthToken == authToken || authToken == null)

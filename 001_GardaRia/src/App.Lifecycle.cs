@@ -106,7 +106,7 @@ namespace GardaRia
 			 */
 			_userAuthService.LoggedIn += HandleLoggedIn;
 			_userAuthService.LoggedOut += HandleLoggedOut;
-			_apiAuthService.Sent += HandelApiAuthRequestSent;
+			_apiAuthService.Sent += HandleApiAuthRequestSent;
 
 			/*
 			 * Subscriptions events
@@ -133,7 +133,7 @@ namespace GardaRia
 			 */
 			_userAuthService.LoggedIn -= HandleLoggedIn;
 			_userAuthService.LoggedOut -= HandleLoggedOut;
-			_apiAuthService.Sent -= HandelApiAuthRequestSent;
+			_apiAuthService.Sent -= HandleApiAuthRequestSent;
 
 			/*
 			 * Subscriptions events
@@ -254,7 +254,7 @@ namespace GardaRia
 				}
 				else
 				{
-					var response = (await _apiClient.RegisterPushAsync());
+					var response = await _apiClient.RegisterPushAsync();
 
 					if (response.IsOk)
 					{
@@ -272,7 +272,7 @@ namespace GardaRia
 				   : _apiClient.GetManualPostsAsync();
 		}
 
-		private void HandelApiAuthRequestSent(object sender, ApiAuthEventArgs args)
+		private void HandleApiAuthRequestSent(object sender, ApiAuthEventArgs args)
 		{
 			// Null args are ignored without touching token, privacy or analytics.
 			if (args == null)

@@ -352,13 +352,13 @@ namespace GardaRia.Droid
 			string networkValue = null;
 			string openUrlValue = null;			
 			
-			if (intent.HasExtra("open"))
-				openKeyValue = intent.Extras.GetString("open");
+			if (intent.HasExtra(App.LaunchOptionKeyOpenScreen))
+				openKeyValue = intent.Extras.GetString(App.LaunchOptionKeyOpenScreen);
 
-			if (intent.HasExtra("network"))
-				networkValue = intent.Extras.GetString("network");
+			if (intent.HasExtra(App.LaunchOptionKeyManualNetwork))
+				networkValue = intent.Extras.GetString(App.LaunchOptionKeyManualNetwork);
 
-			if (intent.HasExtra("openUrl") && IsWebDomainUrl(intent.Extras.GetString("openUrl"), out var openUri))
+			if (intent.HasExtra(App.LaunchOptionKeyOpenUrl) && IsWebDomainUrl(intent.Extras.GetString(App.LaunchOptionKeyOpenUrl), out var openUri))
 				openUrlValue = openUri.OriginalString;
 
 			// Extras that hold none of the launch keys are no launch options
@@ -366,9 +366,9 @@ namespace GardaRia.Droid
 				return null;
 
 			var launchOptions = new Dictionary<string, string>();
-			launchOptions.Add("open", openKeyValue);
-			launchOptions.Add("network", networkValue);
-			launchOptions.Add("openUrl", openUrlValue);
+			launchOptions.Add(App.LaunchOptionKeyOpenScreen, openKeyValue);
+			launchOptions.Add(App.LaunchOptionKeyManualNetwork, networkValue);
+			launchOptions.Add(App.LaunchOptionKeyOpenUrl, openUrlValue);
 
 			return launchOptions;
 		}  
@@ -401,9 +401,9 @@ namespace GardaRia.Droid
         {
             if (intent != null 
                 && intent.Extras != null 
-                && intent.HasExtra("openBrowser"))
+                && intent.HasExtra(App.LaunchOptionKeyOpenBrowser))
             {
-                var openBrowserValue = intent.GetStringExtra("openBrowser");
+                var openBrowserValue = intent.GetStringExtra(App.LaunchOptionKeyOpenBrowser);
                 WebBrowserAdapter.OpenUrlAsync(openBrowserValue);
                 
                 return true;
@@ -421,11 +421,11 @@ namespace GardaRia.Droid
 
             if (intent != null)
             {
-                if (intent.HasExtra("open"))
-                    openKeyValue = intent.Extras.GetString("open");
+                if (intent.HasExtra(App.LaunchOptionKeyOpenScreen))
+                    openKeyValue = intent.Extras.GetString(App.LaunchOptionKeyOpenScreen);
 
-                if (intent.HasExtra("network"))
-                    networkValue = intent.Extras.GetString("network");
+                if (intent.HasExtra(App.LaunchOptionKeyManualNetwork))
+                    networkValue = intent.Extras.GetString(App.LaunchOptionKeyManualNetwork);
 
                 if (openKeyValue != null
                     && openKeyValue.IsOpenManualPostsKey()
@@ -443,9 +443,9 @@ namespace GardaRia.Droid
         {
             if (intent != null 
                 && intent.Extras != null 
-                && intent.HasExtra("openUrl"))
+                && intent.HasExtra(App.LaunchOptionKeyOpenUrl))
             {
-                var url = intent.GetStringExtra("openUrl");
+                var url = intent.GetStringExtra(App.LaunchOptionKeyOpenUrl);
                 if(IsWebDomainUrl(url, out var uri))
                 {
                     ScreenNavigatorService.NavigateAsync<GardaRiaPage, Uri>(uri);

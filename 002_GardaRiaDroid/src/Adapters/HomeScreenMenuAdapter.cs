@@ -27,7 +27,7 @@ namespace GardaRia.Droid.Adapters
 
 		public void ClearAll()
 		{
-			if (ApiHelper.HasDynamicAppShortcust)
+			if (ApiHelper.HasDynamicAppShortcuts)
 			{
 				ShortcutManager.RemoveAllDynamicShortcuts();
 			}
@@ -35,7 +35,7 @@ namespace GardaRia.Droid.Adapters
 
 		public void Set(IList<HomeScreenMenuItem> items)
 		{
-			if (ApiHelper.HasDynamicAppShortcust && items != null)
+			if (ApiHelper.HasDynamicAppShortcuts && items != null)
 			{
 				var shortcuts = items.Select(item =>
 				{
@@ -53,14 +53,12 @@ namespace GardaRia.Droid.Adapters
 					// copy.
 					intent.AddFlags(Android.Content.ActivityFlags.ClearTop);
 
-					var shortcut = new ShortcutInfo.Builder(Activity, item.Id.ToString())
+					return new ShortcutInfo.Builder(Activity, item.Id.ToString())
 						.SetShortLabel(item.ShortLabel)
 						.SetLongLabel(item.ShortLabel)
 						.SetIcon(Android.Graphics.Drawables.Icon.CreateWithResource(Activity, iconId))
 						.SetIntent(intent)
 						.Build();
-
-					return shortcut;
 				}).ToList();
 
 				// This replaces every existing dynamic shortcut; an empty list leaves none.

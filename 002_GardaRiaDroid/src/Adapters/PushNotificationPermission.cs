@@ -13,7 +13,7 @@ namespace GardaRia.Droid.Adapters
 			{
 				// Requests POST_NOTIFICATIONS as a runtime permission, so the user is prompted at
 				// runtime.
-				return new[] {(global::Android.Manifest.Permission.PostNotifications, true)};
+				return new[] {(Android.Manifest.Permission.PostNotifications, true)};
 			}
 		}
 	}

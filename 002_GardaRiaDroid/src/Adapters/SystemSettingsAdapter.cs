@@ -27,7 +27,7 @@ namespace GardaRia.Droid.Adapters
 			{
 				var intent = new Intent();
 				intent.SetAction("android.settings.APPLICATION_DETAILS_SETTINGS");
-				intent.AddCategory("android.intent.category.DEFAULT");
+				intent.AddCategory(Intent.CategoryDefault);
 				intent.SetData(Android.Net.Uri.Parse("package:" + Activity.PackageName));
 				// NewTask, NoHistory and ExcludeFromRecents keep the settings screen outside the
 				// app's back stack and recent apps.

@@ -30,7 +30,7 @@ namespace GardaRia.Droid.Adapters
 		/// </summary>
 		public string GetMimeType(string extension)
 		{
-			string _TrimExtension(string value)
+			string TrimExtension(string value)
 			{
 				if (value == null)
 				{
@@ -47,7 +47,7 @@ namespace GardaRia.Droid.Adapters
 
 			try
 			{
-				return AMimeTypeMap.Singleton.GetMimeTypeFromExtension(_TrimExtension(extension));
+				return AMimeTypeMap.Singleton.GetMimeTypeFromExtension(TrimExtension(extension));
 			}
 			catch (Exception e)
 			{

@@ -19,9 +19,9 @@ namespace GardaRia.Droid.Effects
         {
             try
             {
-                var outValue = new global::Android.Util.TypedValue();
-                global::Android.App.Application.Context.Theme.ResolveAttribute(
-                    global::Android.Resource.Attribute.SelectableItemBackground, outValue, true);
+                var outValue = new Android.Util.TypedValue();
+                Android.App.Application.Context.Theme.ResolveAttribute(
+                    Android.Resource.Attribute.SelectableItemBackground, outValue, true);
                 Control.SetBackgroundResource(outValue.ResourceId);
             }
             catch (Exception ex)

@@ -13,7 +13,7 @@ namespace GardaRia.Droid.Helpers
 
         public static bool HasNewShouldOverrideUrlLoadingMethod => Build.VERSION.SdkInt >= BuildVersionCodes.N;
 
-        public static bool HasDynamicAppShortcust => Build.VERSION.SdkInt >= BuildVersionCodes.NMr1;
+        public static bool HasDynamicAppShortcuts => Build.VERSION.SdkInt >= BuildVersionCodes.NMr1;
 
         public static bool HasAutofillFramework => Build.VERSION.SdkInt >= BuildVersionCodes.O;
 

@@ -10,7 +10,6 @@ namespace GardaRia.Droid.Renderers
     {
         public CircleRenderer(Context context) : base (context)
         {
-            ;
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Circle> e)

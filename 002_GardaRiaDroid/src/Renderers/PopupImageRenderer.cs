@@ -5,7 +5,6 @@ using Android.Content;
 using AndroidX.AppCompat.Widget;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
-using AImage = Android.Widget.ImageView;
 using ListPopupWindow = AndroidX.AppCompat.Widget.ListPopupWindow;
 using GardaRia.Screens.Shared;
 using Xamarin.Forms.Internals;
@@ -26,7 +25,6 @@ namespace GardaRia.Droid.Renderers
 
         public PopupImageRenderer(Context context) : base(context)
         {
-            ;
         }
 
         private Android.App.Activity Activity => Xamarin.Essentials.Platform.CurrentActivity;
@@ -45,7 +43,7 @@ namespace GardaRia.Droid.Renderers
             {
                 _listPopupWindow = new ListPopupWindow(Context)
                 {
-                    AnchorView = (AImage) Control,
+                    AnchorView = Control,
                     Width = (int) AndroidExtensions.DpToPx(180f, Context),
                     Modal = true
                 };
@@ -160,7 +158,6 @@ namespace GardaRia.Droid.Renderers
             /// </summary>
             public ListPopupWindowAdapter(IntPtr handle, JniHandleOwnership transfer) : base (handle, transfer)
             {
-                ;
             }
 
             public ListPopupWindowAdapter(IList<string> dataSource, LayoutInflater layoutInflater) : base()

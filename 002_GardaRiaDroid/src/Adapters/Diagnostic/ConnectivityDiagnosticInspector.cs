@@ -29,9 +29,9 @@ namespace GardaRia.Droid.Adapters.Diagnostic
                 var networkInfo = connectivityManager.ActiveNetworkInfo;
                 // Counts a network that is still connecting as present, so a slow connection
                 // passes the check.
-                var connection_present = networkInfo != null && networkInfo.IsConnectedOrConnecting;
+                var connectionPresent = networkInfo != null && networkInfo.IsConnectedOrConnecting;
 
-                return Task.FromResult(connection_present ? DiagnosticResult.Passed() : DiagnosticResult.Error("Internet connections seems to be offline"));
+                return Task.FromResult(connectionPresent ? DiagnosticResult.Passed() : DiagnosticResult.Error("Internet connections seems to be offline"));
             }
         }
     }

@@ -26,15 +26,15 @@ namespace GardaRia.Droid.Adapters.Dialogs
         /// The current activity is used only when it is MainActivity. Otherwise this falls back to
         /// the Forms context, which must be an Activity or the cast throws.
         /// </summary>
-        private static global::Android.App.Activity GetTopActivityFunc()
+        private static Android.App.Activity GetTopActivityFunc()
         {
-            var topActivity = global::Xamarin.Essentials.Platform.CurrentActivity;
+            var topActivity = Xamarin.Essentials.Platform.CurrentActivity;
             if (topActivity is MainActivity)
             {
                 return topActivity;
             }
 
-            return (global::Android.App.Activity)global::Xamarin.Forms.Forms.Context;
+            return (Android.App.Activity)Xamarin.Forms.Forms.Context;
         }
 
         public async Task<string> ConfirmAsync(ExtendedConfirmConfig config, CancellationToken? cancelToken = null)
@@ -103,7 +103,7 @@ namespace GardaRia.Droid.Adapters.Dialogs
     [Xamarin.Forms.Internals.PreserveAttribute(AllMembers = true)]
     public class ExtendedConfirmBuilder : Acr.UserDialogs.Builders.IAlertDialogBuilder<ExtendedConfirmConfig>
     {
-        public global::Android.App.Dialog Build(AppCompatActivity activity, ExtendedConfirmConfig config)
+        public Android.App.Dialog Build(AppCompatActivity activity, ExtendedConfirmConfig config)
         {
             // A null style id becomes 0, which selects the theme's default dialog style.
             return new AndroidX.AppCompat.App.AlertDialog.Builder(activity, config.AndroidStyleId ?? 0)
@@ -125,9 +125,9 @@ namespace GardaRia.Droid.Adapters.Dialogs
                           .Create();
         }
 
-        public global::Android.App.Dialog Build(global::Android.App.Activity activity, ExtendedConfirmConfig config)
+        public Android.App.Dialog Build(Android.App.Activity activity, ExtendedConfirmConfig config)
         {
-            return new global::Android.App.AlertDialog.Builder(activity,
+            return new Android.App.AlertDialog.Builder(activity,
                                                                config.AndroidStyleId ?? 0)
                                       .SetCancelable(false)
                                       .SetMessage(config.Message)
@@ -150,16 +150,16 @@ namespace GardaRia.Droid.Adapters.Dialogs
     }
 
     [Xamarin.Forms.Internals.PreserveAttribute(AllMembers = true)]
-    public class ExtendedConfirmAppCompatDialogFragment : global::Acr.UserDialogs.Fragments.AbstractAppCompatDialogFragment<ExtendedConfirmConfig>
+    public class ExtendedConfirmAppCompatDialogFragment : Acr.UserDialogs.Fragments.AbstractAppCompatDialogFragment<ExtendedConfirmConfig>
     {
         /// <summary>
         /// Only the back key is handled here. It is reported as the cancel text and then the dialog
         /// is dismissed. All other keys are left to the base class.
         /// </summary>
-        protected override void OnKeyPress(object sender, global::Android.Content.DialogKeyEventArgs args)
+        protected override void OnKeyPress(object sender, Android.Content.DialogKeyEventArgs args)
         {
             base.OnKeyPress(sender, args);
-            if (args.KeyCode != global::Android.Views.Keycode.Back)
+            if (args.KeyCode != Android.Views.Keycode.Back)
             {
                 return;
             }
@@ -169,11 +169,10 @@ namespace GardaRia.Droid.Adapters.Dialogs
             this.Dismiss();
         }
 
-        protected override global::Android.App.Dialog CreateDialog(ExtendedConfirmConfig config)
+        protected override Android.App.Dialog CreateDialog(ExtendedConfirmConfig config)
         {
             var builder = new ExtendedConfirmBuilder();
-            global::Android.App.Dialog r = builder.Build(this.AppCompatActivity, config);
-            return r;
+            return builder.Build(this.AppCompatActivity, config);
         }
     }
 }

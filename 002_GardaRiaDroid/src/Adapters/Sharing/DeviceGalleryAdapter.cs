@@ -74,7 +74,6 @@ namespace GardaRia.Droid.Adapters.Sharing
             {
                 _logger.Debug("ShareAsync; fileNames = " + string.Join("; ", fileNames));
 
-                var resolver = AppContext.ContentResolver;
 				var targetDir = GetExternalStorage(true);
 				var targetPath = targetDir.AbsolutePath;
 
@@ -170,7 +169,7 @@ namespace GardaRia.Droid.Adapters.Sharing
                 var fileUri = Android.Net.Uri.FromFile(file);
                 using (var inputStream = AppContext.ContentResolver.OpenInputStream(fileUri))
                 {
-                    var bitmap = BitmapFactory.DecodeStream(inputStream, null, options);
+                    BitmapFactory.DecodeStream(inputStream, null, options);
                 }
 
                 return options.OutMimeType;

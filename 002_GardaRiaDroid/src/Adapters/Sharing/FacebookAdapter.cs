@@ -118,7 +118,7 @@ namespace GardaRia.Droid.Adapters.Sharing
                 {
                     try
                     {
-                        var packageInfo = pm.GetPackageInfo(possibleName, PackageInfoFlags.MetaData);
+                        pm.GetPackageInfo(possibleName, PackageInfoFlags.MetaData);
                         return possibleName;
                     }
                     catch (PackageManager.NameNotFoundException)

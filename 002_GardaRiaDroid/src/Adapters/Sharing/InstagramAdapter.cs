@@ -22,9 +22,9 @@ namespace GardaRia.Droid.Adapters.Sharing
         /// Activity can be null when nothing is in the foreground. Context then falls back to the
         /// application, but ShareIntentBuilder receives Activity directly.
         /// </summary>
-        private Android.Content.Context Context => Activity ?? global::Android.App.Application.Context;
-        private Android.App.Activity Activity => global::Xamarin.Essentials.Platform.CurrentActivity;
-        private Android.Content.Context AppContext => global::Android.App.Application.Context;
+        private Android.Content.Context Context => Activity ?? Android.App.Application.Context;
+        private Android.App.Activity Activity => Xamarin.Essentials.Platform.CurrentActivity;
+        private Android.Content.Context AppContext => Android.App.Application.Context;
 
         private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<InstagramAdapter>();
         private const string InstagramMainPackageName = "com.instagram.android";
@@ -53,7 +53,7 @@ namespace GardaRia.Droid.Adapters.Sharing
                     AppContext.PackageManager.GetPackageInfo(InstagramMainPackageName, 0);
                     return true;
                 }
-                catch (global::Android.Content.PM.PackageManager.NameNotFoundException)
+                catch (Android.Content.PM.PackageManager.NameNotFoundException)
                 {
                     return false;
                 }
@@ -69,7 +69,7 @@ namespace GardaRia.Droid.Adapters.Sharing
                     AppContext.PackageManager.GetPackageInfo(InstagramLitePackageName, 0);
                     return true;
                 }
-                catch (global::Android.Content.PM.PackageManager.NameNotFoundException)
+                catch (Android.Content.PM.PackageManager.NameNotFoundException)
                 {
                     return false;
                 }
@@ -127,7 +127,7 @@ namespace GardaRia.Droid.Adapters.Sharing
                     return await ShareDirectlyAsync(data.ImagePaths[0]);
                 }
             }
-            catch (global::Android.Content.ActivityNotFoundException ex)
+            catch (Android.Content.ActivityNotFoundException ex)
             {
                 _logger.Warn("Instagram activity not found: " + ex.Message);
                 ExtendedCrashReporter.Log("Instagram Not Installed: " + ex.Message);
@@ -180,7 +180,7 @@ namespace GardaRia.Droid.Adapters.Sharing
             if (IsMainAppAvailable)
             {
                 ShareIntentBuilder.WithActivity(Activity)
-                                  .WithData(global::Android.Net.Uri.Parse("instagram://share"))
+                                  .WithData(Android.Net.Uri.Parse("instagram://share"))
                                   .Launch();
 
                 return NetworkSharingResult.Success(null);

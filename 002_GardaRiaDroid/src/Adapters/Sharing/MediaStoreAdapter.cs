@@ -156,10 +156,10 @@ namespace GardaRia.Droid.Adapters.Sharing
 			/* EXIF uses this date format with ASCII digits, we use local timezone */
 			try
 			{
-                string dateFormatBin = "yyyy:MM:dd HH:mm:ss";
+                string exifDateFormat = "yyyy:MM:dd HH:mm:ss";
                 var date = new Java.Util.Date(epochTimeMillis);
                 var tz = Java.Util.TimeZone.Default;
-                Java.Text.DateFormat formatter = new Java.Text.SimpleDateFormat(dateFormatBin, Java.Util.Locale.Us);
+                Java.Text.DateFormat formatter = new Java.Text.SimpleDateFormat(exifDateFormat, Java.Util.Locale.Us);
                 formatter.TimeZone = tz;
                 return formatter.Format(date);
             }

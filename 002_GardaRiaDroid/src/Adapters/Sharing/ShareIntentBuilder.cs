@@ -92,7 +92,7 @@ namespace GardaRia.Droid.Adapters.Sharing
             return this;
         }
 
-        public ShareIntentBuilder WithUris(IReadOnlyList<global::Android.Net.Uri> uris)
+        public ShareIntentBuilder WithUris(IReadOnlyList<Android.Net.Uri> uris)
         {
             if (_intent != null)
             {
@@ -196,7 +196,7 @@ namespace GardaRia.Droid.Adapters.Sharing
             return this;
         }
 
-        public ShareIntentBuilder WithData(global::Android.Net.Uri data)
+        public ShareIntentBuilder WithData(Android.Net.Uri data)
         {
             if (_intent != null)
             {
@@ -255,7 +255,7 @@ namespace GardaRia.Droid.Adapters.Sharing
             _activity.StartActivity(Intent.CreateChooser(_intent, "Share to"));
         }
 
-        private global::Android.Net.Uri GetUriForFile(Context context, string filePath)
+        private Android.Net.Uri GetUriForFile(Context context, string filePath)
         {
             // The authority is the app's package name plus ".fileprovider". For package
             // "com.example.app" it is "com.example.app.fileprovider", and a provider with that

@@ -52,10 +52,10 @@ namespace GardaRia.Droid.Adapters.Sharing
             try
             {
                 // Subject and body are escaped, so characters such as '&' or '?' in them stay text.
-                var emailMessenger = Android.Net.Uri.Parse(string.Format("mailto:{0}?subject={1}&body={2}", to, System.Uri.EscapeDataString(subject ?? string.Empty), System.Uri.EscapeDataString(body ?? string.Empty)));
+                var mailtoUri = Android.Net.Uri.Parse(string.Format("mailto:{0}?subject={1}&body={2}", to, System.Uri.EscapeDataString(subject ?? string.Empty), System.Uri.EscapeDataString(body ?? string.Empty)));
                 ShareIntentBuilder
                     .WithActivity(Activity)
-                    .WithData(emailMessenger)
+                    .WithData(mailtoUri)
                     .Launch();
 
                 // True only means the intent was launched, not that an e-mail was sent.
@@ -116,8 +116,7 @@ namespace GardaRia.Droid.Adapters.Sharing
 			{
 				// Failures inside the gallery adapter are turned into false here, so callers never
 				// see an exception.
-				var result = await _deviceGalleryAdapter.DeleteAllAsync();
-				return result;
+				return await _deviceGalleryAdapter.DeleteAllAsync();
             }
 			catch (Exception e)
 			{
@@ -179,8 +178,7 @@ namespace GardaRia.Droid.Adapters.Sharing
             var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
             // NewTask is required because the application context, not an activity, starts the
             // intent.
-            ActivityFlags flags = ActivityFlags.NewTask | ActivityFlags.ClearTop;
-            intent.SetFlags(flags);
+            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
 
             Platform.AppContext.StartActivity(intent);
 

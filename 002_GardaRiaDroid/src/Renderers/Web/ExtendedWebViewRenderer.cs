@@ -106,8 +106,7 @@ namespace GardaRia.Droid.Renderers.Web
         
         protected override AWebView CreateNativeControl()
         {
-            var webView = new AWebView(Context);
-            return webView;
+            return new AWebView(Context);
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<ExtendedWebView> e)
@@ -172,8 +171,8 @@ namespace GardaRia.Droid.Renderers.Web
 
                 // The version cookie is set again on every attach, before Load, so the first
                 // request carries it.
-                var headerCookie = $"{_appVersionCookie}={_appVersion}; Domain={_webDomain}";
-                CookieManager.Instance.SetCookie(_webDomain, headerCookie);
+                var versionCookie = $"{_appVersionCookie}={_appVersion}; Domain={_webDomain}";
+                CookieManager.Instance.SetCookie(_webDomain, versionCookie);
 
                 var userToken = _settingsAdapter.UserAuthToken;
 

@@ -22,13 +22,11 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
     {
         private readonly ILogger _logger = LogManagerFactory.DefaultLogManager.GetLogger<AppFirebaseMessagingService>();
 
-        public override void OnNewToken(string p0)
+        public override void OnNewToken(string token)
         {
-            base.OnNewToken(p0);
+            base.OnNewToken(token);
 
-            string refreshedToken = p0;
-
-            _logger.Debug($"OnTokenRefresh; refreshedToken is {(string.IsNullOrEmpty(refreshedToken) ? "" : "not")} empty; Forms.IsInitialized = {Xamarin.Forms.Forms.IsInitialized}");
+            _logger.Debug($"OnTokenRefresh; refreshedToken is {(string.IsNullOrEmpty(token) ? "" : "not")} empty; Forms.IsInitialized = {Xamarin.Forms.Forms.IsInitialized}");
 
             // Push callbacks can arrive while no activity has started, so Forms is initialised
             // here before the container is used.
@@ -39,7 +37,7 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
 
             // The returned task is not awaited; the registration finishes after this method has
             // returned.
-            DryIoc.Resolver.Resolve<IApiClient>(App.Container).RegisterPushAsync();
+            App.Container.Resolve<IApiClient>().RegisterPushAsync();
         }
 
         // This is async void, so an exception from the awaited command handler is not seen by the
@@ -53,7 +51,7 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
                 Xamarin.Forms.Forms.Init(this, null);
             }
 
-            var commandHandler = DryIoc.Resolver.Resolve<IIncommingPushHandler>(App.Container);
+            var commandHandler = App.Container.Resolve<IIncommingPushHandler>();
 
             // Order matters: image messages win over plain ones, then title, then delete requests,
             // and only then a bare action command. A delete action that also carries a title is

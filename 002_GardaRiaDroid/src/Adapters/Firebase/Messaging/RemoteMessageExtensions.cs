@@ -18,10 +18,9 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
 
         public static bool HasImageUrl(this RemoteMessage message)
         {
-            // True when there is no data; the name reads the other way round.
-            var isDataKeysExist = message.Data?.Keys == null;
+            var hasNoDataKeys = message.Data?.Keys == null;
 
-            if (isDataKeysExist)
+            if (hasNoDataKeys)
             {
                 return false;
             }
@@ -52,9 +51,9 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
 
         public static bool HasTitle(this RemoteMessage message)
         {
-            var isDataKeysExist = message.Data?.Keys == null;
+            var hasNoDataKeys = message.Data?.Keys == null;
 
-            if (isDataKeysExist)
+            if (hasNoDataKeys)
             {
                 return false;
             }
@@ -66,9 +65,9 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
         {
             string title = null;
             // A data title takes precedence over the notification title, even when it is empty.
-            var isGotData = message.Data?.TryGetValue(TitleDataKey, out title) ?? false;
+            var foundInData = message.Data?.TryGetValue(TitleDataKey, out title) ?? false;
 
-            return isGotData ? title : message.GetNotification()?.Title;
+            return foundInData ? title : message.GetNotification()?.Title;
         }
 
         public static string GetBody(this RemoteMessage message)
@@ -76,19 +75,19 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
             // Data values override the notification payload; when neither exists the result is
             // null.
             string body = string.Empty;
-            var isGotData = message.Data?.TryGetValue(BodyDataKey, out body) ?? false;
+            var foundInData = message.Data?.TryGetValue(BodyDataKey, out body) ?? false;
 
-            return isGotData ? body : message.GetNotification()?.Body;
+            return foundInData ? body : message.GetNotification()?.Body;
         }
 
         public static bool HasSound(this RemoteMessage message)
         {
             string sound = string.Empty;
-            var isGotData = message.Data?.TryGetValue(SoundDataKey, out sound) ?? false;
+            var foundInData = message.Data?.TryGetValue(SoundDataKey, out sound) ?? false;
 
             // A present but empty sound value means silent; without the key, the notification's
             // sound decides.
-            return isGotData
+            return foundInData
                 ? !string.IsNullOrEmpty(sound)
                 : message.GetNotification()?.Sound != null;
         }
@@ -97,30 +96,30 @@ namespace GardaRia.Droid.Adapters.Firebase.Messaging
         {
             // Same tag gives same id, so a resend with that tag replaces the earlier notification.
             // Example: two messages tagged "x" share "x".GetHashCode().
-            return (message.GetTag() ?? System.Guid.NewGuid().ToString()).GetHashCode(); ;
+            return (message.GetTag() ?? System.Guid.NewGuid().ToString()).GetHashCode();
         }
 
         public static string GetTag(this RemoteMessage message)
         {
             string tag = string.Empty;
-            var isGotData = message.Data?.TryGetValue(TagDataKey, out tag) ?? false;
+            var foundInData = message.Data?.TryGetValue(TagDataKey, out tag) ?? false;
 
-            return isGotData ? tag : message.GetNotification()?.Tag;
+            return foundInData ? tag : message.GetNotification()?.Tag;
         }
 
         public static bool IsRemoveNotification(this RemoteMessage message)
         {
             string action = string.Empty;
-            var isGotData = message.Data?.TryGetValue(ActionDataKey, out action) ?? false;
+            var foundInData = message.Data?.TryGetValue(ActionDataKey, out action) ?? false;
 
-            return isGotData && action == DeleteNotificationDataValue;
+            return foundInData && action == DeleteNotificationDataValue;
         }
 
         public static int? GetNumberCount(this RemoteMessage message)
         {
             // Unlike the other helpers, this assumes Data is not null. A value that does not parse
             // as an int gives null.
-            if (message.Data.TryGetValue(NumberDataKey, out string tmp) && int.TryParse(tmp, out int number))
+            if (message.Data.TryGetValue(NumberDataKey, out string numberText) && int.TryParse(numberText, out int number))
             {
                 return number;
             }

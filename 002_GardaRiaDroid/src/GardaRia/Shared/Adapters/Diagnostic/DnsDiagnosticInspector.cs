@@ -38,8 +38,7 @@ namespace GardaRia.Shared.Adapters.Diagnostic
                 // Cancellation is checked only between hosts, not during a lookup.
                 token.ThrowIfCancellationRequested();
 
-                var result = await ResolveAsync(host);
-                if (!result)
+                if (!await ResolveAsync(host))
                 {
                     // Stops at the first unresolved host, so later hosts go unchecked.
                     return DiagnosticResult.Error($"Cannot resolve \"{host}\" domain");

@@ -11,18 +11,17 @@ namespace GardaRia.Droid.Renderers.Web
     /// dropped.
     /// </summary>
     [Preserve(AllMembers = true)]
-    public class WekKitValueCallback : Object, IValueCallback
+    public class WebKitValueCallback : Object, IValueCallback
     {
         /// <summary>
         /// JNI constructor, used when Java hands back an instance without a managed wrapper.
         /// </summary>
-        public WekKitValueCallback(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
+        public WebKitValueCallback(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 
-        public WekKitValueCallback()
+        public WebKitValueCallback()
         {
-            ;
         }
 
         public event EventHandler<Object> ValueReceived;

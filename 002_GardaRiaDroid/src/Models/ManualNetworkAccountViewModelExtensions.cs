@@ -1,4 +1,3 @@
-using GardaRia.Models.API;
 using GardaRia.Screens.Manual;
 using Xamarin.Forms.Internals;
 
@@ -12,11 +11,7 @@ namespace GardaRia.Droid.Models
         /// </summary>
         public static int GetNetworkTypeResId(this ManualNetworkAccountViewModel vm)
         {
-            switch (vm.Type)
-            {
-                default:
-                    return Resource.Drawable.info;
-            }
+            return Resource.Drawable.info;
         }
     }
 }

@@ -215,7 +215,11 @@ namespace Android.App
                 }
 
                 var created = flags.HasFlag(PendingIntentFlags.NoCreate) ? null : new PendingIntent(requestCode, intent, flags);
-                Active.AddRange(created == null ? new PendingIntent[0] : new[] { created });
+                if (created != null)
+                {
+                    Active.Add(created);
+                }
+
                 return created;
             }
         }
@@ -270,9 +274,6 @@ namespace Android.App
         public string ChannelId { get; internal set; }
         public Graphics.Bitmap LargeIcon { get; internal set; }
         public Net.Uri Sound { get; internal set; }
-
-        /// <summary>The big picture of a BigPictureStyle notification (stand-in only).</summary>
-        public Graphics.Bitmap Picture { get; internal set; }
     }
 
     public enum NotificationImportance
@@ -295,7 +296,6 @@ namespace Android.App
         public string Name { get; set; }
         public NotificationImportance Importance { get; set; }
         public string Description { get; set; }
-
     }
 
     /// <summary>Keeps the shown notifications (Phone.Notifications).</summary>
@@ -435,9 +435,6 @@ namespace AndroidStandIn
         public Notification Notification { get; }
         public string Title => Notification.Extras.GetString(Notification.ExtraTitle);
         public string Text => Notification.Extras.GetString(Notification.ExtraText);
-
-        /// <summary>The intent a tap delivers (Notification.ContentIntent.Send() delivers it).</summary>
-        public Intent Intent => Notification.ContentIntent?.Intent;
 
         public override string ToString() => $"[{Tag ?? "-"}#{Id}] {Title}: {Text}";
     }

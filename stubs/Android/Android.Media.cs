@@ -24,7 +24,11 @@ namespace Android.Content
         public int Update(AUri uri, ContentValues values, string where, string[] selectionArgs) => MediaTable.Update(uri, values.Values, where, selectionArgs);
         public int Delete(AUri url, string where, string[] selectionArgs) => MediaTable.Delete(url, where, selectionArgs);
         public Stream OpenInputStream(AUri uri) => File.OpenRead(ExistingPath(uri));
-        public OS.ParcelFileDescriptor OpenFileDescriptor(AUri uri, string mode) => ExistingPath(uri) == null ? null : new OS.ParcelFileDescriptor();
+        public OS.ParcelFileDescriptor OpenFileDescriptor(AUri uri, string mode)
+        {
+            ExistingPath(uri);
+            return new OS.ParcelFileDescriptor();
+        }
 
         public string GetType(AUri url) =>
             MediaTable.IsMedia(url) ? MediaTable.Row(url)?["mime_type"]?.ToString() : PathOf(url) is string path ? MediaTable.MimeOf(path) : null;

@@ -180,10 +180,7 @@ namespace Android.Views.Autofill
     {
         internal static readonly AutofillManager Instance = new AutofillManager();
 
-        /// <summary>How often the app asked autofill to save what was typed (stand-in only).</summary>
-        public int CommitCount { get; private set; }
-
-        public void Commit() => CommitCount++;
+        public void Commit() { }
     }
 }
 
@@ -442,9 +439,6 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         internal Drawable() { }
-
-        /// <summary>The tint DrawableCompat.SetTint gave it (stand-in only).</summary>
-        public int? Tint { get; internal set; }
     }
 
     public class BitmapDrawable : Drawable

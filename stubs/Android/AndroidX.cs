@@ -1,6 +1,6 @@
 // Stands in for the Xamarin.AndroidX bindings (Core, AppCompat, Fragment, Browser, ExifInterface): the activity
 // and dialog-fragment bases, the AppCompat alert dialog, the list popup the phone picks from, Custom Tabs (a
-// recorded intent), FileProvider URIs, notification helpers and EXIF attributes kept in memory.
+// recorded intent), FileProvider URIs, notification helpers and EXIF attributes, which are ignored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,10 +156,8 @@ namespace AndroidX.Core.App
 
         public class BigPictureStyle : Style
         {
-            private Android.Graphics.Bitmap _picture;
-
-            public BigPictureStyle BigPicture(Android.Graphics.Bitmap b) => this.With(_ => _picture = b);
-            internal override void Apply(Notification notification) => notification.Picture = _picture;
+            public BigPictureStyle BigPicture(Android.Graphics.Bitmap b) => this;
+            internal override void Apply(Notification notification) { }
         }
 
         public class BigTextStyle : Style
@@ -201,13 +199,13 @@ namespace AndroidX.Core.Graphics.Drawable
     public sealed class DrawableCompat : Java.Lang.Object
     {
         public static Android.Graphics.Drawables.Drawable Wrap(Android.Graphics.Drawables.Drawable drawable) => drawable;
-        public static void SetTint(Android.Graphics.Drawables.Drawable drawable, int tint) => drawable.Tint = tint;
+        public static void SetTint(Android.Graphics.Drawables.Drawable drawable, int tint) { }
     }
 }
 
 namespace AndroidX.ExifInterface.Media
 {
-    /// <summary>Keeps the attributes it is given; the file is not rewritten.</summary>
+    /// <summary>Ignores the attributes it is given; the file is not rewritten.</summary>
     public class ExifInterface : Java.Lang.Object
     {
         public const string TagDatetime = "DateTime";

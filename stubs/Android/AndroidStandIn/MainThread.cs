@@ -17,17 +17,6 @@ namespace AndroidStandIn
 
         public static bool IsMainThread => Environment.CurrentManagedThreadId == _threadId;
 
-        public static int Count
-        {
-            get
-            {
-                lock (Sync)
-                {
-                    return Items.Count;
-                }
-            }
-        }
-
         /// <summary>Makes the calling thread the main thread: the first caller, or any caller with
         /// <paramref name="move"/>; other threads that drive the phone throw.</summary>
         public static void Attach(bool move = false)

@@ -25,9 +25,10 @@ namespace AndroidStandIn
     {
         private static readonly List<Activity> ActivityList = new List<Activity>();
         private static readonly List<StartedActivity> StartedList = new List<StartedActivity>();
-        private static readonly List<string> CrashlyticsLines = new List<string>();
         private static Context _applicationContext;
-        private static int _sdkInt = 34;
+        private const int DefaultSdkInt = 34;
+        private static readonly string[] DefaultInstalledApps = { "com.instagram.android", "com.facebook.katana" };
+        private static int _sdkInt = DefaultSdkInt;
         private static int _requestsInFlight;
 
         internal static readonly List<PostedNotification> NotificationList = new List<PostedNotification>();
@@ -62,7 +63,7 @@ namespace AndroidStandIn
         public static float Density { get; set; } = 2.625f;
 
         /// <summary>Package names of the other apps the phone has.</summary>
-        public static ISet<string> InstalledApps { get; } = new HashSet<string> { "com.instagram.android", "com.facebook.katana" };
+        public static ISet<string> InstalledApps { get; } = new HashSet<string>(DefaultInstalledApps);
 
         /// <summary>Android permissions the user refuses; all others are granted.</summary>
         public static ISet<string> DeniedPermissions { get; } = new HashSet<string>();
@@ -97,12 +98,8 @@ namespace AndroidStandIn
 
         // ----- The main thread: the thread that first drives the phone -----
 
-        public static bool IsMainThread => MainThread.IsMainThread;
-
         /// <summary>Makes the calling thread the main thread from now on (e.g. a test's own thread).</summary>
         public static void AttachMainThread() => MainThread.Attach(true);
-
-        public static void Post(Action action) => MainThread.Post(action);
 
         /// <summary>Runs what is due on the main thread; an exception there ends the run with it.</summary>
         public static int RunPending() => MainThread.RunPending();
@@ -275,9 +272,6 @@ namespace AndroidStandIn
 
         public static bool? CrashlyticsCollectionEnabled { get; internal set; }
 
-        public static IReadOnlyList<string> CrashlyticsLog => Locked(CrashlyticsLines, l => l.ToList());
-
-
         /// <summary>Back to a new phone with the default settings: no activities, queued work, records, notifications,
         /// dialogs, shortcuts, cookies, files' MediaStore rows or purchases. Xamarin.Forms' own state stays.</summary>
         public static void Reset()
@@ -293,14 +287,14 @@ namespace AndroidStandIn
             BadgeCount = 0;
             FacebookToken = null;
             CrashlyticsCollectionEnabled = null;
-            SdkInt = 34;
+            SdkInt = DefaultSdkInt;
             NetworkConnected = true;
             NetworkDelay = TimeSpan.Zero;
             PlayServicesStatus = 0;
             ExternalStorageState = Android.OS.Environment.MediaMounted;
             PushToken = NewPushToken();
             InstalledApps.Clear();
-            InstalledApps.UnionWith(new[] { "com.instagram.android", "com.facebook.katana" });
+            InstalledApps.UnionWith(DefaultInstalledApps);
             DeniedPermissions.Clear();
             BillingProducts.Clear();
             BillingOwnedPurchases.Clear();
@@ -321,7 +315,6 @@ namespace AndroidStandIn
             Locked(StartedList, l => l.Clear());
             Locked(ToastList, l => l.Clear());
             Locked(AnalyticsList, l => l.Clear());
-            Locked(CrashlyticsLines, l => l.Clear());
         }
 
         // ----- Dialogs and popups -----
@@ -339,8 +332,13 @@ namespace AndroidStandIn
         {
             MainThread.Attach();
             var button = OpenDialog?.Buttons.FirstOrDefault(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase));
-            OpenDialog?.Press(button?.Text == null ? 0 : button.Value.Which);
-            return button?.Text != null;
+            if (button?.Text == null)
+            {
+                return false;
+            }
+
+            OpenDialog.Press(button.Value.Which);
+            return true;
         }
 
         public static AndroidX.AppCompat.Widget.ListPopupWindow OpenPopup { get; internal set; }
@@ -357,9 +355,6 @@ namespace AndroidStandIn
 
         /// <summary>From the root (top modal page or MainPage) down to the current page.</summary>
         public static IReadOnlyList<Page> ShownPages => (CurrentActivity as FormsAppCompatActivity)?.Platform?.ShownPages ?? new List<Page>();
-
-        /// <summary>An IVisualElementRenderer or CellRenderer, or null.</summary>
-        public static object GetRenderer(Element element) => FormsPlatform.GetRenderer(element);
 
         /// <summary>The renderer's Control, else the renderer.</summary>
         public static AView GetNativeView(Element element) => FormsPlatform.GetNativeView(element);
@@ -413,8 +408,6 @@ namespace AndroidStandIn
         internal static bool IsDenied(string permission) => DeniedPermissions.Contains(permission) && (SdkInt >= 33 || permission != Android.Manifest.Permission.PostNotifications);
 
         internal static void CountRequest(int change) => System.Threading.Interlocked.Add(ref _requestsInFlight, change);
-
-        internal static void AddCrashlyticsLine(string line) => Locked(CrashlyticsLines, l => l.Add(line));
 
         /// <summary>An intent for a package the phone lacks throws, as on Android.</summary>
         internal static void RecordStart(Context from, Intent intent, int? requestCode)

@@ -105,9 +105,6 @@ namespace Xamarin.Forms.Platform.Android
             });
         }
 
-        protected internal override void OnNewIntent(Android.Content.Intent intent) => base.OnNewIntent(intent);
-        protected internal override void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent data) => base.OnActivityResult(requestCode, resultCode, data);
-
         protected internal override void OnStart()
         {
             base.OnStart();
@@ -180,7 +177,7 @@ namespace Xamarin.Forms.Platform.Android
         public Ticker CreateTicker() => new AndroidTicker();
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToArray();
         public string GetHash(string input) => GetMD5Hash(input);
-        public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        public string GetMD5Hash(string input) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(input)));
         public Color GetNamedColor(string name) => Color.Default;
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(Phone.DeviceDir("files/.config").AbsolutePath);
         public void QuitApplication() => Phone.CurrentActivity?.Finish();

@@ -51,8 +51,12 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        public static AView GetNativeView(Element element) =>
-            GetRenderer(element) is INativeControlHolder holder ? holder.NativeControl : (GetRenderer(element) as IVisualElementRenderer)?.View;
+        public static AView GetNativeView(Element element) => GetRenderer(element) switch
+        {
+            INativeControlHolder holder => holder.NativeControl,
+            IVisualElementRenderer renderer => renderer.View,
+            _ => null
+        };
 
         internal static void Forget(Element element, object renderer)
         {

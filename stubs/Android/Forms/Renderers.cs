@@ -191,7 +191,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class FontExtensions
     {
         public static global::Android.Graphics.Typeface ToTypeface(this Font self) =>
-            global::Android.Graphics.Typeface.Create(self.FontFamily, (global::Android.Graphics.TypefaceStyle)(int)self.FontAttributes);
+            global::Android.Graphics.Typeface.Create(self.FontFamily, (global::Android.Graphics.TypefaceStyle)self.FontAttributes);
     }
 }
 

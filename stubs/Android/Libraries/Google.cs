@@ -41,14 +41,14 @@ namespace Firebase.Analytics
 
 namespace Firebase.Crashlytics
 {
-    /// <summary>Keeps the collection-enabled state, the log lines and the recorded exceptions (Phone.CrashlyticsLog).</summary>
+    /// <summary>Keeps the collection-enabled state; log lines and recorded exceptions are dropped.</summary>
     public class FirebaseCrashlytics : Java.Lang.Object
     {
         public static FirebaseCrashlytics Instance { get; } = new FirebaseCrashlytics();
 
         public virtual void SetCrashlyticsCollectionEnabled(bool enabled) => Phone.CrashlyticsCollectionEnabled = enabled;
-        public void Log(string message) => Phone.AddCrashlyticsLine(message);
-        public void RecordException(Java.Lang.Throwable throwable) => Phone.AddCrashlyticsLine("non-fatal: " + throwable?.Message);
+        public void Log(string message) { }
+        public void RecordException(Java.Lang.Throwable throwable) { }
     }
 }
 
@@ -119,7 +119,7 @@ namespace Android.Gms.Common
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
         public virtual int IsGooglePlayServicesAvailable(Context context) => Phone.PlayServicesStatus;
-        public bool IsUserResolvableError(int errorCode) => new[] { 1, 2, 3, 9 }.Contains(errorCode);
+        public bool IsUserResolvableError(int errorCode) => new[] { ConnectionResult.ServiceMissing, ConnectionResult.ServiceVersionUpdateRequired, ConnectionResult.ServiceDisabled, ConnectionResult.ServiceInvalid }.Contains(errorCode);
     }
 }
 

@@ -254,11 +254,11 @@ namespace FFImageLoading.Forms.Platform
                 try
                 {
                     await ImageService.Instance.LoadUrl(source.Uri.AbsoluteUri).AsBitmapDrawableAsync();
-                    Phone.Post(() => element.OnSuccess(new CachedImageEvents.SuccessEventArgs()));
+                    MainThread.Post(() => element.OnSuccess(new CachedImageEvents.SuccessEventArgs()));
                 }
                 catch (Exception e)
                 {
-                    Phone.Post(() => element.OnError(new CachedImageEvents.ErrorEventArgs(e)));
+                    MainThread.Post(() => element.OnError(new CachedImageEvents.ErrorEventArgs(e)));
                 }
             }
         }

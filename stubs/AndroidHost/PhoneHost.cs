@@ -57,8 +57,6 @@ namespace AndroidHost
         /// </summary>
         public string LogcatPath => Path.Combine(Phone.DataDir, "logcat.txt");
 
-        public MainActivity Activity => _activity;
-
         /// <summary>
         /// The page on top, as the user sees it.
         /// </summary>
@@ -72,7 +70,7 @@ namespace AndroidHost
             // A new process, whose logging has no targets until the application sets them up.
             MetroLog.LogManagerFactory.DefaultConfiguration.RemoveAllTargets();
             Phone.StartApplication(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
-            _activity = (MainActivity)Phone.Launch(new MainActivity(), intent);
+            _activity = Phone.Launch<MainActivity>(intent);
             return Settle();
         }
 
@@ -80,7 +78,7 @@ namespace AndroidHost
         /// Closes the app and opens it again, with an intent carrying the extras "NAME=VALUE ..." if any are given;
         /// the device keeps what the app stored.
         /// </summary>
-        public string Restart(string extras = "")
+        private string Restart(string extras = "")
         {
             Phone.Destroy(_activity);
             Phone.RunPending();
@@ -121,7 +119,7 @@ namespace AndroidHost
                     var swipeItem = swipeView?.LeftItems.Concat(swipeView.RightItems).OfType<SwipeItemView>().FirstOrDefault(i => ScreenPrinter.Texts(i)
                         .Any(t => Regex.Replace(t, "\\s+", " ").IndexOf(action, StringComparison.OrdinalIgnoreCase) >= 0));
                     Require(swipeItem != null, "no swipe action \"" + action + "\" on item " + number);
-                    ((ISwipeItem)swipeItem).OnInvoked();
+                    swipeItem.OnInvoked();
                     break;
                 case "pick":
                     var (picker, item) = SplitPair(rest, '=');
@@ -213,7 +211,7 @@ namespace AndroidHost
         /// waiting for its answer, no background work waiting to start), then prints the screen; what the app
         /// started, toasted or notified since the last command is printed once.
         /// </summary>
-        public string Settle(TimeSpan? atLeast = null)
+        private string Settle(TimeSpan? atLeast = null)
         {
             var start = DateTime.UtcNow;
             var quietSince = start;
@@ -254,7 +252,7 @@ namespace AndroidHost
         /// <summary>
         /// The native web views behind the shown page's ExtendedWebViews.
         /// </summary>
-        public IEnumerable<AWebView> WebViews() =>
+        private IEnumerable<AWebView> WebViews() =>
             ScreenPrinter.Descendants(ShownPage).Select(e => Phone.GetNativeView(e) as AWebView).Where(w => w != null);
 
         private void FollowLink(string link, string form)

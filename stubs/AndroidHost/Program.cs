@@ -1,6 +1,7 @@
 // The phone program's start: reads its options, starts the app as Android would, then reads one command a line
 // from standard input and prints the screen after each. README.md lists the options and commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace AndroidHost
@@ -11,7 +12,8 @@ namespace AndroidHost
         {
             var dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GardaRiaPhone");
             string assetsDir = null;
-            var deviceSettings = new System.Collections.Generic.List<string>();
+            var deviceSettings = new List<string>();
+            var reset = false;
 
             for (var i = 0; i < args.Length; i++)
             {
@@ -19,7 +21,7 @@ namespace AndroidHost
                 {
                     case "--data-dir": dataDir = args[++i]; break;
                     case "--assets": assetsDir = args[++i]; break;
-                    case "--reset": deviceSettings.Add("reset"); break;
+                    case "--reset": reset = true; break;
                     case "--facebook-token":
                     case "--deny":
                     case "--without-app":
@@ -32,7 +34,7 @@ namespace AndroidHost
                 }
             }
 
-            if (deviceSettings.Remove("reset") && Directory.Exists(dataDir))
+            if (reset && Directory.Exists(dataDir))
             {
                 Directory.Delete(dataDir, true);
             }

@@ -120,7 +120,7 @@ namespace AndroidHost
                             return true;
                         }
                         break;
-                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Texts(view).Any(t => PhoneHost.Matches(t, text)):
+                    case View view when HasTap(view) && Texts(view).Any(t => PhoneHost.Matches(t, text)):
                         foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                         {
                             gesture.SendTapped(view);
@@ -137,7 +137,7 @@ namespace AndroidHost
 
         public bool Type(Page page, string field, string text)
         {
-            var entry = Descendants(page).OfType<InputView>().FirstOrDefault(e => PhoneHost.Matches(Placeholder(e), field));
+            var entry = Descendants(page).OfType<InputView>().FirstOrDefault(e => PhoneHost.Matches(e.Placeholder, field));
 
             if (entry == null)
             {
@@ -189,7 +189,7 @@ namespace AndroidHost
                 case NavigationPage _:
                     return Enumerable.Empty<Element>();
                 case ListView list:
-                    return new[] { ((IListViewController)list).HeaderElement }.Where(h => h != null).Concat(list.TemplatedItems.Cast<Element>());
+                    return new[] { list.HeaderElement }.Where(h => h != null).Concat(list.TemplatedItems.Cast<Element>());
                 case ViewCell cell:
                     return new[] { cell.View };
                 case ItemsView items:
@@ -197,7 +197,7 @@ namespace AndroidHost
                 case CarouselView.FormsPlugin.Abstractions.CarouselViewControl carousel:
                     return Realize(carousel.ItemsSource, carousel.ItemTemplate, carousel);
                 default:
-                    return ((IElementController)element).LogicalChildren;
+                    return element.LogicalChildren;
             }
         }
 
@@ -278,8 +278,6 @@ namespace AndroidHost
         private static string LabelText(Label label) => label.Text ?? label.FormattedText?.ToString();
 
         private static bool HasTap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
-
-        private static string Placeholder(InputView input) => (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
 
         private static string PlainText(string html) =>
             Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]+>", " ")), "\\s+", " ").Trim();

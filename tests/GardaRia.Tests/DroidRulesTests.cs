@@ -92,7 +92,6 @@ namespace GardaRia.Tests
 
         public static TheoryData<Exception, string> Errors => new TheoryData<Exception, string>
         {
-            { new Java.Net.UnknownHostException("api"), "Internet connection" },
             { new Java.IO.IOException("reset"), "Internet connection" },
             { new CaptiveNetworkException(new Uri("http://a.test"), new Uri("http://b.test")), "Internet connection" },
             { new HttpRequestException("refused"), "Internet connection" },

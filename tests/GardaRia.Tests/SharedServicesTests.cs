@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using GardaRia.Adapters;
@@ -12,6 +10,7 @@ using GardaRia.Models.API;
 using GardaRia.Networking;
 using GardaRia.Services.Authorization;
 using GardaRia.Services.Configurations;
+using GardaRia.Tests.Jobs;
 using GardaRiaServer;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Essentials.Interfaces;
@@ -42,10 +41,7 @@ namespace GardaRia.Tests
                 File.WriteAllText(data, $@"{{ ""Accounts"": [ {{ ""Username"": ""demo"", ""Password"": ""demo1234"",
                     ""Networks"": [ {{ ""Id"": ""{NetworkId}"", ""Name"": ""Insta"", ""Type"": 7 }} ],
                     ""Posts"": [ {{ ""Id"": ""{PostId}"", ""DueInMinutes"": -5, ""Networks"": [ {{ ""NetworkId"": ""{NetworkId}"" }} ] }} ] }} ] }}");
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                Domain = $"localhost:{((IPEndPoint)listener.LocalEndpoint).Port}";
-                listener.Stop();
+                Domain = AppSession.FreeDomain();
                 _app = await ServerProgram.StartAsync("http://" + Domain, data, "2.0");
             }
 

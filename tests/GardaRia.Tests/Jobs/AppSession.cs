@@ -75,14 +75,27 @@ namespace GardaRia.Tests.Jobs
             Directory.Delete(_dir, true);
         }
 
-        private static string StartServer()
+        /// <summary>
+        /// The tests' server data file.
+        /// </summary>
+        public static string ServerData => Path.Combine(AppContext.BaseDirectory, "Jobs", "server-data.json");
+
+        /// <summary>
+        /// "localhost:PORT" with a loopback port that is free now.
+        /// </summary>
+        public static string FreeDomain()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var domain = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return domain;
+        }
 
-            var server = ServerProgram.StartAsync("http://" + domain, Path.Combine(AppContext.BaseDirectory, "Jobs", "server-data.json"), "1.0").GetAwaiter().GetResult();
+        private static string StartServer()
+        {
+            var domain = FreeDomain();
+            var server = ServerProgram.StartAsync("http://" + domain, ServerData, "1.0").GetAwaiter().GetResult();
             Store = server.Services.GetRequiredService<Store>();
             return domain;
         }

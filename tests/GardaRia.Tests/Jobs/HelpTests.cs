@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Android.BillingClient.Api;
 using AndroidStandIn;
 using GardaRiaServer;
@@ -21,11 +19,8 @@ namespace GardaRia.Tests.Jobs
         /// </summary>
         private static readonly Lazy<string> OutdatingServer = new Lazy<string>(() =>
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var domain = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            ServerProgram.StartAsync("http://" + domain, Path.Combine(AppContext.BaseDirectory, "Jobs", "server-data.json"), "9.0").GetAwaiter().GetResult();
+            var domain = AppSession.FreeDomain();
+            ServerProgram.StartAsync("http://" + domain, AppSession.ServerData, "9.0").GetAwaiter().GetResult();
             return domain;
         });
 

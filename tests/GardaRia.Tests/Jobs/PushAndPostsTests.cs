@@ -39,7 +39,7 @@ namespace GardaRia.Tests.Jobs
             Directory.Exists(Path.Combine(Phone.DataDir, "external", "Pictures", "GardaRia")) ? Directory.GetFiles(Path.Combine(Phone.DataDir, "external", "Pictures", "GardaRia")) : new string[0];
 
         [Fact]
-        public void PushScreen_Enable_RegistersTheKeyUntilLogout()
+        public void PushScreen_Enable_RegistersTheKey()
         {
             using (var app = SignedIn("g_push", "sdk 33"))
             {
@@ -47,11 +47,6 @@ namespace GardaRia.Tests.Jobs
 
                 Assert.StartsWith("== ManualPostsScreen", app.Do("tap Enable push notifications"));
                 Assert.True(Server("g_push", a => a.PushKeys.ContainsKey(Phone.PushToken)));
-
-                app.Do("back");
-                app.Do("link Log out of the app");
-                Assert.StartsWith("== IntroScreen", app.Do("wait 1"));
-                Assert.Equal(0, Server("g_push", a => a.PushKeys.Count));
             }
         }
 

@@ -13,6 +13,7 @@ namespace GardaRia.Tests.Jobs
         {
             using (var app = new AppSession())
             {
+                Assert.StartsWith("== IntroScreen", app.Screen);
                 Assert.Contains("label: Social Media Marketing. / Simplified.", app.Screen);
                 Assert.Contains("in seconds with Batch Post.", app.Screen);
                 Assert.StartsWith("== LoginScreen", app.Do("tap Log in"));
